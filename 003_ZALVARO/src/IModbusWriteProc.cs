@@ -1,0 +1,10 @@
+namespace ZALVARO
+{
+    /// <summary>
+    /// Callback run when a Modbus write happens.
+    /// </summary>
+    public interface IModbusWriteProc
+    {
+        void onModbusWrite(VWriteParam param);
+    };
+}

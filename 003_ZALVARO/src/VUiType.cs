@@ -1,0 +1,29 @@
+namespace ZALVARO
+{
+	/// <summary>
+	/// UI类型枚举类
+	/// </summary>
+	public enum VUiType
+	{
+        /// <summary>
+        /// 1位开关显示控件
+        /// </summary>
+        utD1U0 = 0,
+        /// <summary>
+        /// 双色灯
+        /// </summary>
+        utMSwap = 1,
+        /// <summary>
+        /// 全亮
+        /// </summary>
+        utAllOn = 2,
+        /// <summary>
+        /// 全灭
+        /// </summary>
+        utAllOff = 3,
+        /// <summary>
+        /// 文本框
+        /// </summary>
+        utTextBox = 4
+    };
+}
