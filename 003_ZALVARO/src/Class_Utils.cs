@@ -43,16 +43,13 @@ namespace ZALVARO
 
         public static VJsonElement GetAppConf()
         {
-            if (m_conf == null)
+            if (File.Exists(GetAppPath() + "\\app.json"))
             {
-                if (File.Exists(GetAppPath() + "\\app.json"))
-                {
-                    m_conf = VJson.DecodeFile(GetAppPath() + "\\app.json");
-                }
-                else if (File.Exists(GetAppPath() + "\\default.json"))
-                {
-                    m_conf = VJson.DecodeFile(GetAppPath() + "\\default.json");
-                }
+                m_conf = VJson.DecodeFile(GetAppPath() + "\\app.json");
+            }
+            else if (File.Exists(GetAppPath() + "\\default.json"))
+            {
+                m_conf = VJson.DecodeFile(GetAppPath() + "\\default.json");
             }
             return m_conf;
         }

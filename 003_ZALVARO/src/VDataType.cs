@@ -26,5 +26,21 @@ namespace ZALVARO
         /// </summary>
         dtUnsigned,
 
+        /// <summary>
+        /// 整数 (同十进制)
+        /// </summary>
+        dtInt = dtDecimal,
+
+        /// <summary>
+        /// VUiItem 解析用的名称: 十进制、十六进制、浮点
+        /// </summary>
+        DEC = dtDecimal,
+        HEX = dtHex,
+        FLOAT = dtFloat,
+
+        /// <summary>
+        /// 字符型数据类型
+        /// </summary>
+        ASC = 4,
     }
 }

@@ -25,7 +25,8 @@ namespace ZALVARO
             None,
             Add,
             Edit,
-            Query
+            Query,
+            Browse
         };
 
         public enum DBInputType

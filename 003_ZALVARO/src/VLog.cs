@@ -37,7 +37,7 @@ namespace ZALVARO
             {
                 mPath = "";
                 string s = Assembly.GetExecutingAssembly().Location;
-                int n = s.LastIndexOf('\\');
+                int n = Math.Max(s.LastIndexOf('\\'), s.LastIndexOf('/'));
                 s = s.Substring(0, n);
                 s += @"\log\";
                 if (!Directory.Exists(s))

@@ -32,5 +32,15 @@ namespace ZALVARO
         /// 字符型數據類型
         /// </summary>
         Char,
+
+        /// <summary>
+        /// 整數 (同十進制)
+        /// </summary>
+        Integer = Decimal,
+
+        /// <summary>
+        /// 未知類型
+        /// </summary>
+        Unknown = 5,
     }   
 }

@@ -17,5 +17,17 @@ namespace ZALVARO
 		/// 操作员级别
 		/// </summary>
 		roleUser = 2,
+		/// <summary>
+		/// 系统级别 (同系统管理员)
+		/// </summary>
+		roleSys = roleSA,
+		/// <summary>
+		/// 超级管理员级别 (同系统管理员)
+		/// </summary>
+		roleSuperAdmin = roleSA,
+		/// <summary>
+		/// 访客级别
+		/// </summary>
+		roleGuest = 3,
 	}
 }

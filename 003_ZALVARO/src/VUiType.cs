@@ -24,6 +24,23 @@ namespace ZALVARO
         /// <summary>
         /// 文本框
         /// </summary>
-        utTextBox = 4
+        utTextBox = 4,
+        /// <summary>
+        /// VUiItem 解析用的名称: 显示 (按下置ON) 、切换输入
+        /// </summary>
+        uDisplay = utD1U0,
+        uInput = utMSwap,
+        /// <summary>
+        /// 列表
+        /// </summary>
+        uList = 5,
+        /// <summary>
+        /// 浮点输入
+        /// </summary>
+        uFloat = 6,
+        /// <summary>
+        /// 下拉框
+        /// </summary>
+        uComobox = 7
     };
 }

@@ -17,7 +17,7 @@ namespace ZALVARO
         public string Handle(VHttpRequest req)
         {
             // Only Cmd=Alarm returns the alarm list; any other command gets a bare status object.
-            if (req.readQueryField("Cmd").Equals("Alarm")){
+            if ("Alarm".Equals(req.readQueryField("Cmd"))){
                 string sr = m_ms.GetAlarm();
                 return sr;
             }
