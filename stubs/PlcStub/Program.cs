@@ -204,7 +204,6 @@ public static class Program
     {
         Memory m = new Memory();
         TcpListener l = new TcpListener(IPAddress.Parse(ip), port);
-        l.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         l.Start();
         Console.WriteLine("PlcStub " + kind + " " + ip + ":" + port);
         new Thread(() =>

@@ -8,6 +8,7 @@ namespace sytarix.garletor.gather.app
         private const string MUTEX_NAME = "sytarix.garletor.gather.app";
         static System.Threading.Mutex mutex;
         static bool createdNew;
+        static System.IO.FileStream lockFile;
         /// <summary>
         /// 应用程序的主入口点。
         /// </summary>
@@ -17,6 +18,10 @@ namespace sytarix.garletor.gather.app
             // The named mutex is held for the process lifetime; a second launch sees createdNew
             // false and exits at once.
             mutex = new System.Threading.Mutex(true, MUTEX_NAME, out createdNew);
+            // Mono keeps a named mutex inside one process; a lock on a file beside the exe is seen
+            // by every process.
+            lockFile = new System.IO.FileStream(Application.ExecutablePath + ".lock", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+            try { lockFile.Lock(0, 1); } catch (System.IO.IOException) { createdNew = false; }
             if (createdNew == false)
             {
                 System.Environment.Exit(0);
