@@ -31,7 +31,9 @@ namespace ZALVARO.Tests
         public static string Log()
         {
             string dir = Path.Combine(VPath.GetAppPath(), "log");
-            return string.Concat(Directory.GetFiles(dir, "*.log").Select(f => File.ReadAllText(f)));
+            // shared read: the log writer must never meet a sharing violation
+            return string.Concat(Directory.GetFiles(dir, "*.log").Select(f =>
+                new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd()));
         }
 
         public static int Count(string text)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -15,6 +16,8 @@ namespace ZALVARO.Tests
     {
         static Form s_host;
 
+        static Queue<Action> s_work = new Queue<Action>();
+
         static Ui()
         {
             ManualResetEvent ready = new ManualResetEvent(false);
@@ -24,6 +27,15 @@ namespace ZALVARO.Tests
                 // no static field here: the type is still being initialised on the test thread
                 host = new Form { ShowInTaskbar = false };
                 host.Load += (o, e) => ready.Set();
+                // Mono's Control.Invoke runs on the caller's thread, so work is handed over here
+                System.Windows.Forms.Timer pump = new System.Windows.Forms.Timer { Interval = 10 };
+                pump.Tick += (o, e) =>
+                {
+                    Action a = null;
+                    lock (s_work) if (s_work.Count > 0) a = s_work.Dequeue();
+                    if (a != null) a();
+                };
+                pump.Start();
                 Application.Run(host);
             });
             t.SetApartmentState(ApartmentState.STA);
@@ -37,12 +49,22 @@ namespace ZALVARO.Tests
 
         public static T Run<T>(Func<T> f)
         {
-            return (T)s_host.Invoke(f);
+            T ret = default(T);
+            Exception err = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            lock (s_work) s_work.Enqueue(() =>
+            {
+                try { ret = f(); } catch (Exception e) { err = e; }
+                done.Set();
+            });
+            done.WaitOne();
+            if (err != null) throw new Exception(err.Message, err);
+            return ret;
         }
 
         public static void Run(Action a)
         {
-            s_host.Invoke(a);
+            Run<object>(() => { a(); return null; });
         }
 
         /// <summary>
