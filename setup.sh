@@ -7,4 +7,6 @@ for p in mono-devel xvfb xauth libgdiplus socat; do dpkg -s $p >/dev/null 2>&1 |
 if [ -n "$need" ]; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
 fi
-dotnet build tests/ZALVARO.Tests/ZALVARO.Tests.csproj -nologo -v q -clp:ErrorsOnly
+for p in tests/ZALVARO.Tests/ZALVARO.Tests.csproj examples/MonitorHost/MonitorHost.csproj stubs/MesStub/MesStub.csproj; do
+  dotnet build $p -nologo -v q -clp:ErrorsOnly
+done

@@ -1,13 +1,19 @@
 #!/usr/bin/env bash
-# ./start.sh gather : the PLC stand-in for the modules of default.json, then the gather program.
+# ./start.sh gather  : the PLC stand-in for the modules of default.json, then the gather program.
+# ./start.sh monitor : the PLC and MES stand-ins, the gather program (its alarm service on 8081)
+#                      in the background, then the host example that opens the oven monitor.
 set -eu
 cd "$(dirname "$0")"
 ./setup.sh
 run() { if [ -n "${DISPLAY:-}" ]; then "$@"; else xvfb-run -a "$@"; fi; }
-pkill -f PlcStub.exe 2>/dev/null || true
-mono stubs/PlcStub/bin/PlcStub.exe 127.0.0.1 127.0.0.2 &
+export MONO_IOMAP=all
+pkill -f 'PlcStub.exe|MesStub.exe' 2>/dev/null || true
+mono stubs/PlcStub/bin/PlcStub.exe 127.0.0.1 127.0.0.2 127.0.0.4 &
 sleep 1
-cd bin
 case "${1:-gather}" in
-  gather) MONO_IOMAP=all run mono ZALVARO.exe ;;
+  gather) cd bin && run mono ZALVARO.exe ;;
+  monitor)
+    mono stubs/MesStub/bin/MesStub.exe http://127.0.0.1:8090/api/mes/ EQ01 &
+    (cd bin && run mono ZALVARO.exe) &
+    cd examples/MonitorHost/bin && run mono MonitorHost.exe ;;
 esac

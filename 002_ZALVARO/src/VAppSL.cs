@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using SDL2.Dependency.Common;
-using AfNetProvider;
 
 
 namespace ZALVARO

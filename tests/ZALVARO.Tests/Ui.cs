@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -16,8 +15,6 @@ namespace ZALVARO.Tests
     {
         static Form s_host;
 
-        static Queue<Action> s_work = new Queue<Action>();
-
         static Ui()
         {
             ManualResetEvent ready = new ManualResetEvent(false);
@@ -27,15 +24,6 @@ namespace ZALVARO.Tests
                 // no static field here: the type is still being initialised on the test thread
                 host = new Form { ShowInTaskbar = false };
                 host.Load += (o, e) => ready.Set();
-                // Mono's Control.Invoke runs on the caller's thread, so work is handed over here
-                System.Windows.Forms.Timer pump = new System.Windows.Forms.Timer { Interval = 10 };
-                pump.Tick += (o, e) =>
-                {
-                    Action a = null;
-                    lock (s_work) if (s_work.Count > 0) a = s_work.Dequeue();
-                    if (a != null) a();
-                };
-                pump.Start();
                 Application.Run(host);
             });
             t.SetApartmentState(ApartmentState.STA);
@@ -47,24 +35,46 @@ namespace ZALVARO.Tests
 
         public static Form Host { get { return s_host; } }
 
-        public static T Run<T>(Func<T> f)
+        /// <summary>
+        /// Starts f on the UI thread (also from inside a modal loop) and returns at once.
+        /// Mono's Control.Invoke runs on the caller's thread; BeginInvoke posts to the UI thread.
+        /// </summary>
+        public static Func<T> Start<T>(Func<T> f)
         {
             T ret = default(T);
             Exception err = null;
             ManualResetEvent done = new ManualResetEvent(false);
-            lock (s_work) s_work.Enqueue(() =>
+            s_host.BeginInvoke((Action)(() =>
             {
                 try { ret = f(); } catch (Exception e) { err = e; }
                 done.Set();
-            });
-            done.WaitOne();
-            if (err != null) throw new Exception(err.Message, err);
-            return ret;
+            }));
+            return () =>
+            {
+                Assert.True(done.WaitOne(60000), "UI call did not end");
+                if (err != null) throw new Exception(err.Message, err);
+                return ret;
+            };
+        }
+
+        public static T Run<T>(Func<T> f)
+        {
+            return Start(f)();
         }
 
         public static void Run(Action a)
         {
             Run<object>(() => { a(); return null; });
+        }
+
+        /// <summary>
+        /// Waits for the visible form of type T, as a modal call opens it.
+        /// </summary>
+        public static T Open<T>() where T : Form
+        {
+            T f = null;
+            Assert.True(Wait(() => (f = Run(() => Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible))) != null, 20000), typeof(T).Name + " did not open");
+            return f;
         }
 
         /// <summary>
@@ -82,25 +92,14 @@ namespace ZALVARO.Tests
         }
 
         /// <summary>
-        /// Runs a modal call on the UI thread; act works the open dialog of type T from inside
-        /// its loop.
+        /// Runs a modal call on the UI thread; act works the open dialog of type T meanwhile.
         /// </summary>
         public static R Modal<T, R>(Func<R> show, Action<T> act) where T : Form
         {
-            System.Windows.Forms.Timer tmr = null;
-            return Run(() =>
-            {
-                tmr = new System.Windows.Forms.Timer { Interval = 100 };
-                tmr.Tick += (o, e) =>
-                {
-                    T dlg = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                    if (dlg == null) return;
-                    tmr.Stop();
-                    act(dlg);
-                };
-                tmr.Start();
-                try { return show(); } finally { tmr.Dispose(); }
-            });
+            Func<R> result = Start(show);
+            T dlg = Open<T>();
+            Run(() => act(dlg));
+            return result();
         }
 
         public static C Find<C>(Control parent, string name) where C : Control
