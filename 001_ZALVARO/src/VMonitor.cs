@@ -242,9 +242,11 @@ namespace ZALVARO
                     {
                         string alarm = VHttpHelper.HttpGet("http://localhost:8081/VCApi?Cmd=Alarm");
                         VJsonElement a = VJson.Decode(alarm);
-                        if (a.IsNotNull && a["Data"].IsNotNull)
+                        // The service sends "Data":null when nothing is raised, so no list means no
+                        // alarm.
+                        if (a.IsNotNull)
                         {
-                            m_bHasAlarm = a["Data"].Length > 0;
+                            m_bHasAlarm = a["Data"].IsNotNull && a["Data"].Length > 0;
                             mStampAlarm++;
                         }
                     }

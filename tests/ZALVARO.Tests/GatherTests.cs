@@ -104,6 +104,7 @@ namespace ZALVARO.Tests
             Assert.Equal(0, data[0]["mod"].asInt32());
             Assert.Equal("M102", data[0]["addr"].asString());
             g.Plc1.WriteCoil("M102", false);
+            Assert.True(Ui.Wait(() => Plc.Http(8081, "GET /VCApi?Cmd=Alarm HTTP/1.1").EndsWith("\"Data\":null}"), 5000));
 
             Assert.EndsWith("{\"Status\":0}", Plc.Http(8081, "GET /VCApi?Cmd=Other HTTP/1.1"));
             Assert.EndsWith("{\"Status\":0}", Plc.Http(8081, "GET /VCApi?x=1 HTTP/1.1"));

@@ -102,6 +102,37 @@ namespace ZALVARO.Tests
             return result();
         }
 
+        /// <summary>
+        /// Waits for a message box (or another dialog of the runtime), returns its text and
+        /// closes it.
+        /// </summary>
+        public static string CloseBox()
+        {
+            Form box = null;
+            Assert.True(Wait(() => (box = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"))) != null, 20000), "no message box");
+            return Run(() =>
+            {
+                string text = Field<string>(box, "msgbox_text") + " " + box.Text;
+                box.Close();
+                return text;
+            });
+        }
+
+        /// <summary>
+        /// Types a file name into the open/save dialog of the runtime and confirms it.
+        /// </summary>
+        public static void ChooseFile(string path)
+        {
+            Form dlg = null;
+            Assert.True(Wait(() => (dlg = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"))) != null, 20000), "no file dialog");
+            Run(() =>
+            {
+                object owner = Field<object>(dlg, "owner");
+                Field<ComboBox>(owner, "fileNameComboBox").Text = path;
+                Field<Button>(owner, "openSaveButton").PerformClick();
+            });
+        }
+
         public static C Find<C>(Control parent, string name) where C : Control
         {
             return (C)parent.Controls.Find(name, true).First();
@@ -109,7 +140,20 @@ namespace ZALVARO.Tests
 
         public static C Field<C>(object o, string name)
         {
-            return (C)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public).GetValue(o);
+            for (Type t = o.GetType(); ; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                if (f != null) return (C)f.GetValue(o);
+            }
+        }
+
+        public static void Click(object o, string name)
+        {
+            Run(() =>
+            {
+                object c = Field<object>(o, name);
+                if (c is Button) ((Button)c).PerformClick(); else ((ToolStripItem)c).PerformClick();
+            });
         }
     }
 }
