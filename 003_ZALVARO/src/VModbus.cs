@@ -191,13 +191,28 @@ namespace ZALVARO
             byte[] lv_buf;
             int lv_count;
             byte[] lv_data=new byte[0];
-            // Addresses of 100000 and up name bits inside registers: 16 bits per register and 8
-            // bits per returned byte. For example, 100035 with len 10 reads register 2 and returns
-            // 2 bytes.
+            // Addresses of 100000 and up name bits inside registers: 16 bits per register. The
+            // registers that hold the bits are read and the bits from the offset on are packed as
+            // a coil reply. For example, 100035 with len 10 reads registers 2 and 3 and returns
+            // bits 3..12 of that stream in 2 bytes.
             if (addr >= 100000) // 寄存器转线圈
             {
                 addr -= 100000;
-                return ReadMultipleRegisters(addr / 16, (len+7) / 8);
+                int off = addr % 16;
+                byte[] regs = ReadMultipleRegisters(addr / 16, (off + len + 15) / 16 * 2);
+                if (regs == null)
+                {
+                    return null;
+                }
+                byte[] bits = new byte[(len + 7) / 8];
+                for (int i = 0; i < len; i++)
+                {
+                    if ((regs[(off + i) / 8] & (1 << ((off + i) % 8))) != 0)
+                    {
+                        bits[i / 8] |= (byte)(1 << (i % 8));
+                    }
+                }
+                return bits;
             }
 
             lock (this)
@@ -318,11 +333,12 @@ namespace ZALVARO
             byte[] lv_buf = new byte[arr.Length * 4];
             for (int i = 0; i < arr.Length; i++)
             {
+                // The same order as FromFloat(float): low word first, each word big-endian.
                 byte[] lv_temp = BitConverter.GetBytes(arr[i]);
-                lv_buf[i*4] = lv_temp[0];
-                lv_buf[i * 4 + 1] = lv_temp[1];
-                lv_buf[i * 4 + 2] = lv_temp[2];
-                lv_buf[i * 4 + 3] = lv_temp[3];
+                lv_buf[i*4] = lv_temp[1];
+                lv_buf[i * 4 + 1] = lv_temp[0];
+                lv_buf[i * 4 + 2] = lv_temp[3];
+                lv_buf[i * 4 + 3] = lv_temp[2];
             }
             return lv_buf;
         }

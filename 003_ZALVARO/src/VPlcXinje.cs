@@ -94,8 +94,8 @@ namespace ZALVARO
                 }
                 lv_data = new Byte[] {0};
             }
-            // The reply's first byte holds up to 8 coils, so any nonzero bit in it reads as true.
-            return lv_data[0] != 0;
+            // The reply's first byte holds up to 8 coils; the asked coil is its lowest bit.
+            return (lv_data[0] & 1) != 0;
         }
         public bool[] ReadMultiCoil(string addr, int count)
         {
