@@ -448,7 +448,7 @@ namespace ZALVARO
                     }
                     for (tmp = row; tmp < mItems.Count; tmp++)
                     {
-                        if (mItems[tmp].addr > addr + sz)
+                        if (mItems[tmp].addr >= addr + sz)
                             break;
                     }
                     if (tmp != row)

@@ -118,6 +118,10 @@ namespace ZALVARO
                         {
                             nd.NumberType = VNumberType.Char;
                         }
+                        else if (str[1] == 'U')
+                        {
+                            nd.NumberType = VNumberType.Unsigned;
+                        }
                         else
                         {
                             nd.NumberType = VNumberType.Unknown;
