@@ -108,12 +108,20 @@ namespace ZALVARO.Tests
         /// </summary>
         public static string CloseBox()
         {
+            return AnswerBox(-1);
+        }
+
+        /// <summary>
+        /// As CloseBox, but presses the box's button of that index (0 is Yes/OK), -1 closes it.
+        /// </summary>
+        public static string AnswerBox(int button)
+        {
             Form box = null;
             Assert.True(Wait(() => (box = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"))) != null, 20000), "no message box");
             return Run(() =>
             {
                 string text = Field<string>(box, "msgbox_text") + " " + box.Text;
-                box.Close();
+                if (button < 0) box.Close(); else Field<Button[]>(box, "buttons")[button].PerformClick();
                 return text;
             });
         }
