@@ -4,6 +4,7 @@ set -eu
 cd "$(dirname "$0")"
 ./setup.sh
 ./db.sh
+./printer.sh
 bin=tests/ZALVARO.Tests/bin
 cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe* $bin/
 cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.runner.*.dll $bin/

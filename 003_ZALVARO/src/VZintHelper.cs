@@ -94,21 +94,29 @@ namespace ZALVARO
             BARCODE_CODEONE = 141,
             BARCODE_GRIDMATRIX = 142
         }
+        /// <summary>
+        /// The layout of struct zint_symbol of libzint 2.11 (zint.h).
+        /// </summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct ZintSymbolStruct
         {
             public int symbology;
-            public int height;
+            public float height;
+            public float scale;
             public int whitespace_width;
+            public int whitespace_height;
             public int border_width;
             public int output_options;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 10)]
             public string fgcolour;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 10)]
             public string bgcolour;
+            public IntPtr fgcolor;
+            public IntPtr bgcolor;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
             public string outfile;
-            public float scale;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            public string primary;
             public int option_1;
             public int option_2;
             public int option_3;
@@ -116,26 +124,30 @@ namespace ZALVARO
             public int fontsize;
             public int input_mode;
             public int eci;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-            public string text;
+            public float dot_size;
+            public float guard_descent;
+            public int structapp_index;
+            public int structapp_count;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            public string structapp_id;
+            public int warn_level;
+            public int debug;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128, ArraySubType = UnmanagedType.U1)]
+            public byte[] text;
             public int rows;
             public int width;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-            public string primary;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 200 * 143, ArraySubType = UnmanagedType.U1)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 200 * 144, ArraySubType = UnmanagedType.U1)]
             public byte[] encoded_data;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 200, ArraySubType = UnmanagedType.I4)]
-            public int[] row_height;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 200, ArraySubType = UnmanagedType.R4)]
+            public float[] row_height;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
             public string errtxt;
             public IntPtr bitmap;
             public int bitmap_width;
             public int bitmap_height;
+            public IntPtr alphamap;
             public uint bitmap_byte_length;
-            public float dot_size;
             public IntPtr vector;
-            public IntPtr rendered;
-            public int debug;
         }
         [DllImport("zint.dll",
             EntryPoint = "ZBarcode_Create",
@@ -144,7 +156,7 @@ namespace ZALVARO
         [DllImport("zint.dll",
             EntryPoint = "ZBarcode_Delete",
             CallingConvention = CallingConvention.StdCall)]
-        private static extern void ZBarcode_Delete(ref ZintSymbolStruct symbol);
+        private static extern void ZBarcode_Delete(IntPtr symbol);
 
         [DllImport("zint.dll",
             EntryPoint = "ZBarcode_Encode_and_Buffer",
@@ -174,7 +186,9 @@ namespace ZALVARO
             //生成条形码
             Bitmap temp = new Bitmap(symbol.bitmap_width, (int)bound.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
-            ZBarcode_Delete(ref symbol);
+            // zint frees the symbol it created, so the encoded copy (with its bitmap) goes back there
+            Marshal.StructureToPtr(symbol, mem, false);
+            ZBarcode_Delete(mem);
 
             Rectangle rect = new Rectangle(0, 0, temp.Width, temp.Height);
             System.Drawing.Imaging.BitmapData bmpData = temp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, temp.PixelFormat);
@@ -233,7 +247,9 @@ namespace ZALVARO
             //生成条形码
             Bitmap temp = new Bitmap(symbol.bitmap_width, symbol.bitmap_height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
-            ZBarcode_Delete(ref symbol);
+            // zint frees the symbol it created, so the encoded copy (with its bitmap) goes back there
+            Marshal.StructureToPtr(symbol, mem, false);
+            ZBarcode_Delete(mem);
 
             Rectangle rect = new Rectangle(0, 0, temp.Width, temp.Height);
             System.Drawing.Imaging.BitmapData bmpData = temp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, temp.PixelFormat);
