@@ -201,42 +201,30 @@ namespace ZALVARO
                     pos = i;
                 return true;
             }
-            i = pos + 1;
-            for (; i < text.Length; i++)
+            StringBuilder sb = new StringBuilder();
+            for (i = pos + 1; i < text.Length; i++)
             {
-                // A closing quote is one not preceded by another quote. When it is the last
-                // character, checking this first keeps the later tests from reading text[i + 1]
-                // past the end.
-                if (text[i - 1] != '"' && text[i] == '"' && i + 1 == text.Length)
+                if (text[i] != '"')
                 {
-                    item = text.Substring(pos + 1, i - pos - 1);
-                    pos = text.Length;
-                    return true;
+                    sb.Append(text[i]);
+                    continue;
                 }
-                if (text[i - 1] != '"' && text[i] == '"' && text[i + 1] == ',')
+                // A doubled quote stands for one quote inside the field.
+                if (i + 1 < text.Length && text[i + 1] == '"')
                 {
-                    item = text.Substring(pos + 1, i - pos - 1);
-                    pos = i + 2;
-                    return true;
+                    sb.Append('"');
+                    i++;
+                    continue;
                 }
-                // Before a line break, pos stops on the break itself so that the next call returns
-                // it as a row end.
-                if (text[i - 1] != '"' && text[i] == '"' && text[i + 1] == '\n')
-                {
-                    item = text.Substring(pos + 1, i - pos - 1);
-                    pos = i + 1;
-                    return true;
-                }
-                if (text[i - 1] != '"' && text[i] == '"' && text[i + 1] == '\r')
-                {
-                    item = text.Substring(pos + 1, i - pos - 1);
-                    pos = i + 1;
-                    return true;
-                }
+                // The closing quote: a comma after it is skipped, while a line break is left so
+                // that the next call returns it as a row end.
+                item = sb.ToString();
+                pos = (i + 1 < text.Length && text[i + 1] == ',') ? i + 2 : i + 1;
+                return true;
             }
             // A quoted field with no closing quote takes the rest of the text, without its opening
             // quote.
-            item = text.Substring(pos + 1, text.Length - pos - 1);
+            item = sb.ToString();
             pos = text.Length;
             return true;
         }
@@ -246,11 +234,8 @@ namespace ZALVARO
         /// </summary>
         public static List<object> LoadCSV(string filename)
         {
+            // Doubled quotes are collapsed by ReadOne inside quoted fields only.
             string text = File.ReadAllText(filename);
-            // Collapsing doubled quotes over the whole text happens before any field is split, so
-            // ReadOne never sees an escaped pair; a field holding an escaped quote next to a comma
-            // may then end early.
-            text = text.Replace("\"\"", "\"");
             List<object> table = new List<object>();
             List<object> row = new List<object>();
             int pos = 0;

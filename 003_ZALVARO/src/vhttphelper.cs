@@ -155,7 +155,10 @@ namespace ZALVARO
                         File.WriteAllBytes(filename, buf);
                         bResult = true;
                     }
-                    m_lastLog.RESPONSE = "NONE";
+                    else
+                    {
+                        m_lastLog.RESPONSE = "NONE";
+                    }
                 }
             }
             catch (WebException e)
