@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Net.Sockets;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -130,6 +131,39 @@ namespace ZALVARO.Tests
             Assert.Equal(new byte[] { 0, 0, 5, 0 }, mc.ReadBits(0, 4));
             mc.WriteBits(new[] { 16 }, 1, 0);
             Assert.Equal(new byte[] { 4, 0 }, mc.ReadBits(16, 2));
+        }
+    
+        [Fact]
+        public void ModbusToolSendsItsOwnFramesAndReadsItsOwnReplies()
+        {
+            // ModbusTool writes bare frames (no MBAP header, no CRC, addresses little-endian):
+            // a standard Modbus device, like the PLC stand-in, never answers them, so a raw
+            // listener plays the far end here and shows the frames as written.
+            TcpListener l = new TcpListener(System.Net.IPAddress.Loopback, 5503);
+            l.Start();
+            byte[] got = null;
+            Thread far = new Thread(() =>
+            {
+                using (TcpClient c = l.AcceptTcpClient())
+                {
+                    byte[] buf = new byte[64];
+                    int n = c.GetStream().Read(buf, 0, buf.Length);
+                    got = buf.Take(n).ToArray();
+                    c.GetStream().Write(new byte[] { 1, 3, 4, 0x34, 0x12, 0x78, 0x56 }, 0, 7);
+                }
+            });
+            far.Start();
+            try
+            {
+                ModbusTool t = new ModbusTool("TCP", null, 0, Parity.None, 8, StopBits.One, "127.0.0.1", 5503);
+                Assert.Equal(new ushort[] { 0x1234, 0x5678 }, t.ReadHoldingRegisters(1, 0x0102, 2));
+                Assert.True(far.Join(5000));
+                Assert.Equal(new byte[] { 1, 3, 0x02, 0x01, 2, 0 }, got);
+            }
+            finally
+            {
+                l.Stop();
+            }
         }
     }
 }
