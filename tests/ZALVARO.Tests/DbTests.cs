@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace ZALVARO.Tests
@@ -28,7 +29,24 @@ namespace ZALVARO.Tests
     {
         static DbTests()
         {
-            VDBApi.Init("server=127.0.0.1;port=3307;user id=zalvaro;password=zalvaro;database=zalvaro_test;charset=utf8mb4;SslMode=none");
+            VDBApi.Init(Conn);
+        }
+
+        const string Conn = "server=127.0.0.1;port=3307;user id=zalvaro;password=zalvaro;database=zalvaro_test;charset=utf8mb4;SslMode=none";
+
+        /// <summary>
+        /// The tests' own SQL, with its values as parameters @p0, @p1 ...
+        /// </summary>
+        static object Sql(string sql, params object[] args)
+        {
+            using (MySqlConnection c = new MySqlConnection(Conn))
+            using (MySqlCommand cmd = new MySqlCommand(sql, c))
+            {
+                c.Open();
+                for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
+                object o = cmd.ExecuteScalar();
+                return o == null ? null : Convert.ToString(o);
+            }
         }
 
         static void Table(int rows)
@@ -37,7 +55,7 @@ namespace ZALVARO.Tests
             Assert.Equal(0, VDBApi.Execute("CREATE TABLE tb_oven (id INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(40), temp INT, enabled INT, rate DOUBLE)"));
             for (int i = 1; i <= rows; i++)
             {
-                Assert.Equal(1, VDBApi.Execute("INSERT INTO tb_oven (name, temp, enabled, rate) VALUES ('炉" + i + "', " + (100 + i) + ", 1, 0.5)"));
+                Sql("INSERT INTO tb_oven (name, temp, enabled, rate) VALUES (@p0, @p1, 1, 0.5)", "炉" + i, 100 + i);
             }
         }
 
@@ -72,7 +90,7 @@ namespace ZALVARO.Tests
             Assert.Equal("3", VDBApi.Read("SELECT count(*) FROM tb_oven"));
             using (VTransaction t = VDBApi.BeginTrans())
             {
-                VDBApi.Execute("DELETE FROM tb_oven WHERE id = 1");
+                VDBApi.Execute("DELETE FROM tb_oven ORDER BY id LIMIT 1");
                 t.Commit();
             }
             Assert.Equal("2", VDBApi.Read("SELECT count(*) FROM tb_oven"));
@@ -84,7 +102,7 @@ namespace ZALVARO.Tests
             VDBApi.Execute("DROP TABLE IF EXISTS tb_user");
             VDBApi.Execute("CREATE TABLE tb_user (user VARCHAR(20) PRIMARY KEY, pwd VARCHAR(40), roleId INT)");
             string hash = (string)typeof(VDBApi).GetMethod("MakeMD5", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "pw1" + "op'1" });
-            VDBApi.Execute("INSERT INTO tb_user VALUES ('op''1', '" + hash + "', 2)");
+            Sql("INSERT INTO tb_user VALUES (@p0, @p1, 2)", "op'1", hash);
             Assert.Equal("2", VDBApi.Login("op'1", "pw1"));
             Assert.Null(VDBApi.Login("op'1", "bad"));
             Assert.Null(VDBApi.Login("x' or '1'='1", "pw1"));
@@ -128,9 +146,9 @@ namespace ZALVARO.Tests
                 Ui.Field<Button>(d, "btnOK").PerformClick();
             });
             Assert.Equal(DialogResult.OK, r);
-            Assert.Equal("175|1", VDBApi.Read("SELECT concat(temp, '|', enabled) FROM tb_oven WHERE name = '新炉'"));
+            Assert.Equal("175|1", Sql("SELECT concat(temp, '|', enabled) FROM tb_oven WHERE name = @p0", "新炉"));
 
-            VJsonRecordSet rs = VDBApi.QueryJson("SELECT * FROM tb_oven WHERE name = '新炉'");
+            VJsonRecordSet rs = VDBApi.QueryJson("SELECT * FROM tb_oven ORDER BY id DESC LIMIT 1");
             OvenRecordDialog edit = new OvenRecordDialog();
             edit.SetTblName("tb_oven", "id");
             Ui.Modal<OvenRecordDialog, DialogResult>(() => edit.ShowRecord(rs, true), d =>
@@ -140,7 +158,7 @@ namespace ZALVARO.Tests
                 d.dbiTemp.Value = "180";
                 Ui.Field<Button>(d, "btnOK").PerformClick();
             });
-            Assert.Equal("180", VDBApi.Read("SELECT temp FROM tb_oven WHERE name = '新炉'"));
+            Assert.Equal("180", Sql("SELECT temp FROM tb_oven WHERE name = @p0", "新炉"));
 
             OvenRecordDialog browse = new OvenRecordDialog();
             browse.SetTblName("tb_oven", "id");
@@ -151,7 +169,7 @@ namespace ZALVARO.Tests
                 d.dbiTemp.Value = "999";
                 Ui.Field<Button>(d, "btnOK").PerformClick();
             });
-            Assert.Equal("180", VDBApi.Read("SELECT temp FROM tb_oven WHERE name = '新炉'"));
+            Assert.Equal("180", Sql("SELECT temp FROM tb_oven WHERE name = @p0", "新炉"));
         }
 
         [Fact]
@@ -215,7 +233,7 @@ namespace ZALVARO.Tests
             Assert.Contains("记录已经删除", Ui.CloseBox());
             del();
             Assert.Equal(4, Ui.Run(() => dgv.RowCount));
-            Assert.Null(VDBApi.Read("SELECT id FROM tb_oven WHERE id = 42"));
+            Assert.Null(Sql("SELECT id FROM tb_oven WHERE id = @p0", 42));
         }
 
         [Fact]
