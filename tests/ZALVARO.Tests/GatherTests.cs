@@ -38,6 +38,7 @@ namespace ZALVARO.Tests
 
         public static int Count(string text)
         {
+            VLog.FlushLog();
             string log = Log();
             int n = 0;
             for (int i = log.IndexOf(text); i >= 0; i = log.IndexOf(text, i + 1)) n++;
@@ -128,9 +129,9 @@ namespace ZALVARO.Tests
                 Ui.Run(() => g.Form.Close());
                 Assert.False(Ui.Run(() => g.Form.IsDisposed));
 
-                int stops = GatherWindow.Count("停止服务");
+                int stops = GatherWindow.Count("停止服务: sytarix.garletor.gather");
                 g.Click("mnustop");
-                Assert.Equal(stops + 1, GatherWindow.Count("停止服务"));
+                Assert.Equal(stops + 1, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
 
                 g.Click("mnustart");
                 try
@@ -139,7 +140,7 @@ namespace ZALVARO.Tests
                     File.WriteAllText(appJson, File.ReadAllText(Path.Combine(VPath.GetAppPath(), "default.json"))
                         .Replace("\"M102\", \"content\": \"急停\"", "\"M103\", \"content\": \"新规则\""));
                     g.Click("munrestart");
-                    Assert.Equal(stops + 2, GatherWindow.Count("停止服务"));
+                    Assert.Equal(stops + 2, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
                     g.Plc1.WriteCoil("M103", true);
                     Assert.True(Ui.Wait(() => GatherWindow.Count("[ALARM]1#,M103:新规则") > 0, 15000));
                     g.Plc1.WriteCoil("M103", false);
@@ -150,7 +151,7 @@ namespace ZALVARO.Tests
                 }
                 g.Click("mnuExit");
                 Assert.False(Ui.Run(() => g.Form.Visible || Ui.Field<NotifyIcon>(g.Form, "trayIcon").Visible));
-                Assert.Equal(stops + 3, GatherWindow.Count("停止服务"));
+                Assert.Equal(stops + 3, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
             }
         }
 
