@@ -228,7 +228,7 @@ namespace ZALVARO.Tests
             Assert.Equal(5, Ui.Run(() => dgv.RowCount));
             Ui.Run(() => { dgv.ClearSelection(); dgv.Rows[1].Selected = true; });
             Assert.Equal("42", pm.GetRecord().ReadText(0, 0));
-            Func<object> del = Ui.Start<object>(() => { main.Items["btnDel"].PerformClick(); return null; });
+            Func<object> del = Ui.Start(() => { main.Items["btnDel"].PerformClick(); });
             Assert.Contains("确认您要删除", Ui.AnswerBox(0));
             Assert.Contains("记录已经删除", Ui.CloseBox());
             del();
@@ -252,7 +252,7 @@ namespace ZALVARO.Tests
                 fld.Value = "名称"; opt.Value = "包含"; val.Value = "炉'2";
                 Ui.Field<ToolStripButton>(q, "btnAdd").PerformClick();
             });
-            Func<object> save = Ui.Start<object>(() => { Ui.Field<ToolStripButton>(q, "btnSave").PerformClick(); return null; });
+            Func<object> save = Ui.Start(() => { Ui.Field<ToolStripButton>(q, "btnSave").PerformClick(); });
             InputBox box = Ui.Open<InputBox>();
             Ui.Run(() => { Ui.Field<TextBox>(box, "tbValue").Text = "热炉"; Ui.Field<Button>(box, "btnOK").PerformClick(); });
             Assert.Contains("保存查询成功", Ui.CloseBox());

@@ -23,7 +23,7 @@ namespace ZALVARO.Tests
 
         public MonitorWindow()
         {
-            m_shown = Ui.Start<object>(() => { VAppSL.getInstance().ShowForm(null); return null; });
+            m_shown = Ui.Start(() => { VAppSL.getInstance().ShowForm(null); });
             Form = Ui.Open<MainFormSL>();
         }
 
@@ -120,7 +120,7 @@ namespace ZALVARO.Tests
             w.Plc2.WriteWord("HD600", -5);
             w.Plc1.WriteMultiWord("HD100", new short[] { 1800, 1810, 1820 });
             w.Plc2.WriteMultiWord("HD120", new short[] { 30, 35 });
-            Func<object> shown = Ui.Start<object>(() => { Ui.Field<ToolStrip>(w.Form, "tsMain").Items["btnSetting"].PerformClick(); return null; });
+            Func<object> shown = Ui.Start(() => { Ui.Field<ToolStrip>(w.Form, "tsMain").Items["btnSetting"].PerformClick(); });
             dlgSettingPLC dlg = Ui.Open<dlgSettingPLC>();
             DataGridView part = Ui.Field<DataGridView>(dlg, "dgvPart");
             DataGridView other = Ui.Field<DataGridView>(dlg, "dgvOther");
@@ -134,7 +134,7 @@ namespace ZALVARO.Tests
 
             // first write sends every cell; then only the changed ones
             Ui.Run(() => { part.Rows[0].Cells[0].Value = "182.5"; other.Rows[0].Cells[1].Value = "95"; ((DataTable)diff.DataSource).Rows[0][1] = "7"; });
-            Func<object> wrote = Ui.Start<object>(() => { Ui.Field<Button>(dlg, "btnWrite").PerformClick(); return null; });
+            Func<object> wrote = Ui.Start(() => { Ui.Field<Button>(dlg, "btnWrite").PerformClick(); });
             Assert.Contains("写配置到PLC成功", Ui.CloseBox());
             wrote();
             Assert.Equal(1825, w.Plc1.ReadWord("HD100"));
@@ -158,7 +158,7 @@ namespace ZALVARO.Tests
             // 保存方案, change the grids, 加载方案 brings the saved values back
             string recipe = Path.Combine(VPath.GetAppPath(), "recipe-test.json");
             File.Delete(recipe);
-            Func<object> saved = Ui.Start<object>(() => { Ui.Field<Button>(dlg, "btnSaveSln").PerformClick(); return null; });
+            Func<object> saved = Ui.Start(() => { Ui.Field<Button>(dlg, "btnSaveSln").PerformClick(); });
             Ui.ChooseFile(recipe);
             Assert.Contains("保存烘烤方案成功", Ui.CloseBox());
             saved();
@@ -166,7 +166,7 @@ namespace ZALVARO.Tests
             Assert.Equal("42", root["part"]["mod1.HD121"].asString());
             Assert.Equal("7", root["diff"]["mod0.HD600"].asString());
             Ui.Run(() => { part.Rows[0].Cells[1].Value = "1"; ((DataTable)diff.DataSource).Rows[0][1] = "0"; other.Rows[1].Cells[1].Value = "1,2"; });
-            Func<object> loaded = Ui.Start<object>(() => { Ui.Field<Button>(dlg, "btnLoadSln").PerformClick(); return null; });
+            Func<object> loaded = Ui.Start(() => { Ui.Field<Button>(dlg, "btnLoadSln").PerformClick(); });
             Ui.ChooseFile(recipe);
             loaded();
             Assert.Equal("42", Ui.Run(() => part.Rows[0].Cells[1].Value));
@@ -184,9 +184,9 @@ namespace ZALVARO.Tests
             try
             {
                 VMonitor.PLC = new VPlcXinje[] { plcs[0], new VPlcXinje("127.0.0.9", 502) };
-                Func<object> shown = Ui.Start<object>(() => { Ui.Field<ToolStrip>(w.Form, "tsMain").Items["btnSetting"].PerformClick(); return null; });
+                Func<object> shown = Ui.Start(() => { Ui.Field<ToolStrip>(w.Form, "tsMain").Items["btnSetting"].PerformClick(); });
                 dlgSettingPLC dlg = Ui.Open<dlgSettingPLC>();
-                Func<object> read = Ui.Start<object>(() => { Ui.Field<Button>(dlg, "btnRead").PerformClick(); return null; });
+                Func<object> read = Ui.Start(() => { Ui.Field<Button>(dlg, "btnRead").PerformClick(); });
                 Assert.Contains("读PLC配置失败", Ui.CloseBox());
                 read();
                 Assert.False(w.Setting.m_readOk);

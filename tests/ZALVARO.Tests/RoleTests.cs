@@ -52,7 +52,7 @@ namespace ZALVARO.Tests
                 Func<DialogResult> wrong = Ui.Start(() => new dlgLogin().ShowDialog());
                 dlgLogin dlg = Ui.Open<dlgLogin>();
                 Ui.Run(() => { Ui.Field<TextBox>(dlg, "tbUser").Text = "admin"; Ui.Field<TextBox>(dlg, "tbPwd").Text = "bad"; });
-                Func<object> ok = Ui.Start<object>(() => { Ui.Field<Button>(dlg, "btnOK").PerformClick(); return null; });
+                Func<object> ok = Ui.Start(() => { Ui.Field<Button>(dlg, "btnOK").PerformClick(); });
                 Assert.Contains("用户名或密码错误", Ui.CloseBox());
                 ok();
                 Ui.Run(() => dlg.Close());
@@ -104,7 +104,7 @@ namespace ZALVARO.Tests
             try
             {
                 dlgLogin.m_user = "admin";
-                Func<object> shown = Ui.Start<object>(() => { dlgUnlock.ShowForm(plc, null, VLicense.LicenseInfo.updays, "系统激活"); return null; });
+                Func<object> shown = Ui.Start(() => { dlgUnlock.ShowForm(plc, null, VLicense.LicenseInfo.updays, "系统激活"); });
                 dlgUnlock dlg = Ui.Open<dlgUnlock>();
                 Assert.False(Ui.Run(() => Ui.Field<Button>(dlg, "btnAdmin").Enabled));
                 Assert.Equal("77", Ui.Run(() => Ui.Field<TextBox>(dlg, "tbpresentid").Text));
@@ -114,7 +114,7 @@ namespace ZALVARO.Tests
                     Ui.Field<TextBox>(dlg, "tbKey1").Text = "1";
                     Ui.Field<TextBox>(dlg, "tbKey2").Text = "1";
                 });
-                Func<object> ok = Ui.Start<object>(() => { Ui.Field<Button>(dlg, "btnOK").PerformClick(); return null; });
+                Func<object> ok = Ui.Start(() => { Ui.Field<Button>(dlg, "btnOK").PerformClick(); });
                 Assert.Contains("解锁码不正确", Ui.CloseBox());
                 ok();
                 Assert.Equal(26120100, plc.ReadDWord("HD60"));
@@ -122,10 +122,10 @@ namespace ZALVARO.Tests
                 shown();
 
                 dlgLogin.m_user = "sa";
-                shown = Ui.Start<object>(() => { dlgUnlock.ShowForm(plc, null, 0, "维修激活"); return null; });
+                shown = Ui.Start(() => { dlgUnlock.ShowForm(plc, null, 0, "维修激活"); });
                 dlg = Ui.Open<dlgUnlock>();
                 Assert.True(Ui.Run(() => Ui.Field<Button>(dlg, "btnAdmin").Enabled));
-                Func<object> admin = Ui.Start<object>(() => { Ui.Field<Button>(dlg, "btnAdmin").PerformClick(); return null; });
+                Func<object> admin = Ui.Start(() => { Ui.Field<Button>(dlg, "btnAdmin").PerformClick(); });
                 dlgAdmin info = Ui.Open<dlgAdmin>();
                 Assert.Contains("26120100", Ui.Run(() => string.Join("|", Ui.Field<ListView>(info, "lvInfo").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text))));
                 Ui.Run(() => info.Close());

@@ -57,6 +57,11 @@ namespace ZALVARO.Tests
             };
         }
 
+        public static Func<object> Start(Action a)
+        {
+            return Start<object>(() => { a(); return null; });
+        }
+
         public static T Run<T>(Func<T> f)
         {
             return Start(f)();
@@ -64,7 +69,7 @@ namespace ZALVARO.Tests
 
         public static void Run(Action a)
         {
-            Run<object>(() => { a(); return null; });
+            Start(a)();
         }
 
         /// <summary>
@@ -116,8 +121,7 @@ namespace ZALVARO.Tests
         /// </summary>
         public static string AnswerBox(int button)
         {
-            Form box = null;
-            Assert.True(Wait(() => (box = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"))) != null, 20000), "no message box");
+            Form box = OpenRuntime("MessageBoxForm");
             return Run(() =>
             {
                 string text = Field<string>(box, "msgbox_text") + " " + box.Text;
@@ -131,8 +135,7 @@ namespace ZALVARO.Tests
         /// </summary>
         public static void ChooseFile(string path)
         {
-            Form dlg = null;
-            Assert.True(Wait(() => (dlg = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"))) != null, 20000), "no file dialog");
+            Form dlg = OpenRuntime("DialogForm");
             Run(() =>
             {
                 object owner = Field<object>(dlg, "owner");
@@ -141,9 +144,14 @@ namespace ZALVARO.Tests
             });
         }
 
-        public static C Find<C>(Control parent, string name) where C : Control
+        /// <summary>
+        /// Waits for the visible form of the runtime's own (internal) type of that name.
+        /// </summary>
+        static Form OpenRuntime(string typeName)
         {
-            return (C)parent.Controls.Find(name, true).First();
+            Form f = null;
+            Assert.True(Wait(() => (f = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == typeName))) != null, 20000), "no " + typeName);
+            return f;
         }
 
         public static C Field<C>(object o, string name)
