@@ -286,6 +286,7 @@ namespace ZALVARO
                         arr[i] = reader.ReadInt16();
                     }
                     VCsvHelper.AppendCsv(bld,val, arr);
+                    bld.AppendLine();
                     val = reader.ReadInt32();
                 }
                 reader.Close();

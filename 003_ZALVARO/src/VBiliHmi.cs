@@ -275,10 +275,9 @@ namespace ZALVARO
                 }
                 if (!item.isDW)
                 {
-                    // A single-word value is cut to ushort before the range check. For example -1
-                    // becomes 65535, so a negative entry is checked against the range as its
-                    // wrapped value.
-                    value = (ushort)value;
+                    // A negative single-word value is wrapped by 65536 before the range check, so -1
+                    // is checked as 65535; its decimals are kept for the scaling below.
+                    value = value < 0 ? value + 65536 : value;
                 }
                 //检查范围
                 if (value < item.nMin || value > item.nMax)
@@ -445,8 +444,8 @@ namespace ZALVARO
                     if (!ui.isDW)
                     {
                         // A single word is taken as signed 16-bit, so 0xFFFF shows as -1, even
-                        // though the write path stores it as unsigned.
-                        value = (short)(uv & 0xffff);
+                        // though the write path stores it as unsigned; hex shows it unsigned.
+                        value = ui.dt == VDataType.dtHex ? (int)(uv & 0xffff) : (short)(uv & 0xffff);
                     }
                     else
                     {
@@ -455,7 +454,11 @@ namespace ZALVARO
                 }
                 #endregion
                 // Only 0 to 4 decimals are supported; any other count shows "invalid".
-                if (ui.nFixedCount == 0)
+                if (ui.dt == VDataType.dtHex)
+                {
+                    item.Text = value.ToString("X");
+                }
+                else if (ui.nFixedCount == 0)
                 {
                     item.Text = value.ToString();
                 }

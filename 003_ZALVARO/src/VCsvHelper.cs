@@ -250,6 +250,9 @@ namespace ZALVARO
                 else
                 {
                     row.Add(node);
+                    // A comma right before a row end or the end of the text opens one more, empty field.
+                    if (text[pos - 1] == ',' && (pos == text.Length || text[pos] == '\r' || text[pos] == '\n'))
+                        row.Add("");
                 }
             }
             if (row.Count > 0)

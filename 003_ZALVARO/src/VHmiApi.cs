@@ -985,12 +985,12 @@ namespace ZALVARO
             else
             {
                 // Two words are always read; for a one-word field the low word is taken as a
-                // signed short.
+                // signed short, or unsigned for the unsigned and hex types, as they are written.
                 int i = (int)m_mbCurr.ReadDWord("D" + tb.PlcNumberStyle.GetPlcAddress());
 
                 if (!tb.PlcNumberStyle.IsDWord)
                 {
-                    temp = (int)((short)(i & 0xFFFF));
+                    temp = (tb.PlcNumberStyle.NumberType == VNumberType.Unsigned || tb.PlcNumberStyle.NumberType == VNumberType.Hex) ? i & 0xFFFF : (int)((short)(i & 0xFFFF));
                 }
                 else
                 {
@@ -1003,6 +1003,11 @@ namespace ZALVARO
             if (tb.PlcNumberStyle.NumberType == VNumberType.Char)
             {
                 s = new string((char)temp, 1);
+            }
+            else if (tb.PlcNumberStyle.NumberType == VNumberType.Hex)
+            {
+                // Shown in hex, as the write side parses it.
+                s = temp.ToString("X");
             }
             else if (tb.PlcNumberStyle.Decimals == 0)
             {

@@ -26,8 +26,9 @@ namespace ZALVARO.Tests
             tbl.Rows.Add("a\"b", "z");
             tbl.Rows.Add("1,2", "\"");
             tbl.Rows.Add("", "x\r\ny");
+            tbl.Rows.Add("\"", "");
             VCsvHelper.WriteCSV(f, tbl);
-            Assert.Equal(new[] { new[] { "名", "值" }, new[] { "a\"b", "z" }, new[] { "1,2", "\"" }, new[] { "", "x\r\ny" } }, Rows(VCsvHelper.LoadCSV(f)));
+            Assert.Equal(new[] { new[] { "名", "值" }, new[] { "a\"b", "z" }, new[] { "1,2", "\"" }, new[] { "", "x\r\ny" }, new[] { "\"", "" } }, Rows(VCsvHelper.LoadCSV(f)));
 
             Ui.Run(() =>
             {
@@ -41,6 +42,8 @@ namespace ZALVARO.Tests
             Assert.Equal(new[] { new[] { "列1", "列2" }, new[] { "7", "\"q\"" } }, Rows(VCsvHelper.LoadCSV(f)));
             VCsvHelper.WriteCSV(f, "8", 9);
             Assert.Equal(new[] { "8", "9" }, Rows(VCsvHelper.LoadCSV(f))[2]);
+            VCsvHelper.WriteCSV(f, "a", "", "");
+            Assert.Equal(new[] { "a", "", "" }, Rows(VCsvHelper.LoadCSV(f))[3]);
         }
 
         [Fact]
@@ -57,7 +60,7 @@ namespace ZALVARO.Tests
             Assert.Equal(new short[] { 2, 5 }, s.Select(x => x.val));
             Assert.Empty(VSampleApi.Query(day, 3));
             Assert.True(VSampleApi.ToCSV(Path_("samples/2026-01-02.bin"), Path_("s.csv")));
-            Assert.Equal("10,1,2,320,4,5,6", File.ReadAllText(Path_("s.csv")));
+            Assert.Equal(new[] { "10,1,2,3", "20,4,5,6" }, File.ReadAllLines(Path_("s.csv")));
             Assert.False(VSampleApi.ToCSV(Path_("samples/none.bin"), Path_("s.csv")));
         }
 

@@ -44,8 +44,9 @@ namespace ZALVARO.Tests
             VPlcXinje plc = Plc.Connect("127.0.0.6");
             plc.WriteWord("D100", 253);
             plc.WriteFloat("D110", 1.25f);
-            plc.WriteWord("D120", 26);
+            plc.WriteWord("D120", 0x1A);
             plc.WriteWord("D130", (short)'A');
+            plc.WriteWord("D132", unchecked((short)40000));
             plc.WriteCoil("M20", true);
             plc.WriteWord("D140", 5);
             plc.WriteWord("D150", 2);
@@ -63,13 +64,16 @@ namespace ZALVARO.Tests
             api.StartUpdate();
             try
             {
-                Assert.True(Ui.Wait(() => Ui.Run(() => c("tbDec").Text == "25.3" && c("tbFloat").Text == "1.25" && c("tbHex").Text == "26" && c("tbChar").Text == "A")));
+                Assert.True(Ui.Wait(() => Ui.Run(() => c("tbDec").Text == "25.3" && c("tbFloat").Text == "1.25" && c("tbHex").Text == "1A" && c("tbChar").Text == "A" && c("tbAdmin").Text == "40000")));
                 Assert.True(Ui.Wait(() => Ui.Run(() => c("lblRun").Text == "运行" && c("lblRun").BackColor.G == 255 && c("btnSwap").Text == "高")));
                 Assert.True(Ui.Wait(() => Ui.Run(() => ((ComboBox)c("cbMode")).SelectedIndex == 2)));
 
                 // a default (decimal) box is written through the Integer branch, scaled by its decimals
                 Ui.Run(() => { Raise(c("tbDec"), "OnEnter", EventArgs.Empty); c("tbDec").Text = "30.5"; Raise(c("tbDec"), "OnLeave", EventArgs.Empty); });
                 Assert.Equal(305, plc.ReadWord("D100"));
+                // the hex box shows what it writes back: leaving it untouched keeps the value
+                Ui.Run(() => { Raise(c("tbHex"), "OnEnter", EventArgs.Empty); Raise(c("tbHex"), "OnLeave", EventArgs.Empty); });
+                Assert.Equal(0x1A, plc.ReadWord("D120"));
                 Ui.Run(() => { Raise(c("tbHex"), "OnEnter", EventArgs.Empty); c("tbHex").Text = "1F"; Raise(c("tbHex"), "OnLeave", EventArgs.Empty); });
                 Assert.Equal(31, plc.ReadWord("D120"));
                 Ui.Run(() => { Raise(c("tbFloat"), "OnEnter", EventArgs.Empty); c("tbFloat").Text = "2.5"; Raise(c("tbFloat"), "OnLeave", EventArgs.Empty); });
@@ -162,6 +166,7 @@ namespace ZALVARO.Tests
             VPlcXinje plc = Plc.Connect("127.0.0.6");
             plc.WriteFloat("D300", 2.5f);
             plc.WriteWord("D310", 123);
+            plc.WriteWord("D320", 0x1A);
             plc.WriteCoil("M30", true);
             Timer tmr = null;
             Form f = Ui.Run(() =>
@@ -184,9 +189,9 @@ namespace ZALVARO.Tests
             Func<string, Control> c = n => f.Controls[n];
             try
             {
-                Assert.True(Ui.Wait(() => Ui.Run(() => c("tbF").Text == "2.50" && c("tbI").Text == "12.3" && c("lblM").BackColor == Color.Green)));
-                Ui.Run(() => { tmr.Stop(); c("tbI").Text = "45"; Raise(c("tbI"), "OnLeave", EventArgs.Empty); c("tbH").Text = "1F"; Raise(c("tbH"), "OnLeave", EventArgs.Empty); c("tbF").Text = "-0.5"; Raise(c("tbF"), "OnLeave", EventArgs.Empty); });
-                Assert.Equal(450, plc.ReadWord("D310"));
+                Assert.True(Ui.Wait(() => Ui.Run(() => c("tbF").Text == "2.50" && c("tbI").Text == "12.3" && c("tbH").Text == "1A" && c("lblM").BackColor == Color.Green)));
+                Ui.Run(() => { tmr.Stop(); c("tbI").Text = "45.6"; Raise(c("tbI"), "OnLeave", EventArgs.Empty); c("tbH").Text = "1F"; Raise(c("tbH"), "OnLeave", EventArgs.Empty); c("tbF").Text = "-0.5"; Raise(c("tbF"), "OnLeave", EventArgs.Empty); });
+                Assert.Equal(456, plc.ReadWord("D310"));
                 Assert.Equal(31, plc.ReadWord("D320"));
                 Assert.Equal(-0.5f, plc.ReadFloat("D300"));
                 Ui.Run(() => ((Button)c("btnS")).PerformClick());
