@@ -196,6 +196,8 @@ namespace ZALVARO
 
         private void cbHistory_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // Removing the chosen name (删除查询) leaves nothing chosen: there is no file to read.
+            if (cbHistory.SelectedIndex < 0) return;
             string qname = cbHistory.Text;
             string path = VPath.GetAppPath() + "\\QUERY\\" + TableName + "." + qname + ".json";
             string text = File.ReadAllText(path);

@@ -224,7 +224,7 @@ namespace ZALVARO.Tests
             Ui.Run(() => page.Items["btnNextPage"].PerformClick());
             Assert.Equal("1", cell("id"));
 
-            pm.DoQurey(" WHERE temp > 140 ");
+            Ui.Run(() => pm.DoQurey(" WHERE temp > 140 "));
             Assert.Equal(5, Ui.Run(() => dgv.RowCount));
             Ui.Run(() => { dgv.ClearSelection(); dgv.Rows[1].Selected = true; });
             Assert.Equal("42", pm.GetRecord().ReadText(0, 0));
@@ -237,10 +237,11 @@ namespace ZALVARO.Tests
         }
 
         [Fact]
-        public void CustomQueryBuildsSavesAndLoadsConditions()
+        public void CustomQueryBuildsSavesLoadsAndDeletesConditions()
         {
-            Directory.CreateDirectory(Path.Combine(VPath.GetAppPath(), "QUERY"));
-            File.Delete(Path.Combine(VPath.GetAppPath(), "QUERY", "tb_oven.热炉.json"));
+            // the build made the empty QUERY folder beside the exe
+            string saved = Path.Combine(VPath.GetAppPath(), "QUERY", "tb_oven.热炉.json");
+            File.Delete(saved);
             dlgQueryCustom q = Ui.Run(() => new dlgQueryCustom { TableName = "tb_oven" }.AddField("名称", "name").AddField("温度", "temp"));
             Func<DialogResult> shown = Ui.Start(() => q.ShowDialog());
             Ui.Open<dlgQueryCustom>();
@@ -257,18 +258,26 @@ namespace ZALVARO.Tests
             Ui.Run(() => { Ui.Field<TextBox>(box, "tbValue").Text = "热炉"; Ui.Field<Button>(box, "btnOK").PerformClick(); });
             Assert.Contains("保存查询成功", Ui.CloseBox());
             save();
-            Ui.Run(() =>
-            {
-                Ui.Field<MyDataGridView>(q, "dgvMain").CleanRow();
-                Ui.Field<ToolStripComboBox>(q, "cbHistory").Text = "热炉";
-                typeof(dlgQueryCustom).GetMethod("cbHistory_SelectedIndexChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(q, new object[] { null, EventArgs.Empty });
-                Assert.Equal(2, Ui.Field<MyDataGridView>(q, "dgvMain").GetDataCount());
-                Ui.Field<Button>(q, "btnOK").PerformClick();
-            });
+            Ui.Click(q, "btnOK");
             Assert.Equal(DialogResult.OK, shown());
             Assert.Equal("WHERE temp > '120' and name like '%炉''2%'", q.WhereStatement);
             Table(3);
             Assert.Equal("1", VDBApi.Read("SELECT count(*) FROM tb_oven " + q.WhereStatement.Replace("'120'", "'102'").Replace("炉''2", "炉")));
+
+            // a new dialog lists the saved query; choosing it loads its conditions, 删除查询 removes it
+            q = Ui.Run(() => new dlgQueryCustom { TableName = "tb_oven" });
+            shown = Ui.Start(() => q.ShowDialog());
+            Ui.Open<dlgQueryCustom>();
+            ToolStripComboBox history = Ui.Field<ToolStripComboBox>(q, "cbHistory");
+            Ui.Run(() => history.SelectedIndex = history.Items.IndexOf("热炉"));
+            Assert.Equal(2, Ui.Run(() => Ui.Field<MyDataGridView>(q, "dgvMain").GetDataCount()));
+            Func<object> del = Ui.Start(() => Ui.Field<ToolStripButton>(q, "btnDelHistory").PerformClick());
+            Assert.Contains("删除查询成功", Ui.CloseBox());
+            del();
+            Assert.False(File.Exists(saved));
+            Assert.DoesNotContain("热炉", Ui.Run(() => history.Items.Cast<string>().ToArray()));
+            Ui.Run(() => q.Close());
+            shown();
         }
     }
 }

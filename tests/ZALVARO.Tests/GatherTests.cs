@@ -129,7 +129,7 @@ namespace ZALVARO.Tests
                 Ui.Run(() => g.Form.Close());
                 Assert.False(Ui.Run(() => g.Form.IsDisposed));
 
-                int stops = GatherWindow.Count("停止服务: sytarix.garletor.gather");
+                int stops = GatherWindow.Count("停止服务: sytarix.garletor.gather"), alarms = GatherWindow.Count("[ALARM]1#,M103:新规则");
                 g.Click("mnustop");
                 Assert.Equal(stops + 1, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
 
@@ -142,7 +142,7 @@ namespace ZALVARO.Tests
                     g.Click("munrestart");
                     Assert.Equal(stops + 2, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
                     g.Plc1.WriteCoil("M103", true);
-                    Assert.True(Ui.Wait(() => GatherWindow.Count("[ALARM]1#,M103:新规则") > 0, 15000));
+                    Assert.True(Ui.Wait(() => GatherWindow.Count("[ALARM]1#,M103:新规则") > alarms, 15000));
                     g.Plc1.WriteCoil("M103", false);
                 }
                 finally
