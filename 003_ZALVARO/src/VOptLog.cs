@@ -22,6 +22,7 @@ namespace ZALVARO
             {
                 string s = string.Format("OPT_{0:D04}{1:D02}{2:D02}.log", dt.Year, dt.Month, dt.Day);
                 mPath = VPath.GetAppPath() + @"\log\" + s;
+                Directory.CreateDirectory(VPath.GetAppPath() + @"\log");
             }
 
             string sDateTime = string.Format("{0:D04}年{1}月{2}日 {3:D02}:{4:D02}:{5:D02}", dt.Year, dt.Month, dt.Day,
