@@ -33,9 +33,10 @@ namespace ZALVARO
         public static void WriteCSV(string filename, params object[] values)
         {
             StringBuilder sb = new StringBuilder (1024);
+            int n = 0;
             foreach (object s in values)
             {
-                if (sb.Length == 0)
+                if (n++ == 0)
                     sb.Append(Convert.ToString(s));
                 else
                 {

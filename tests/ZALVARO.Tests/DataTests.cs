@@ -42,8 +42,8 @@ namespace ZALVARO.Tests
             Assert.Equal(new[] { new[] { "列1", "列2" }, new[] { "7", "\"q\"" } }, Rows(VCsvHelper.LoadCSV(f)));
             VCsvHelper.WriteCSV(f, "8", 9);
             Assert.Equal(new[] { "8", "9" }, Rows(VCsvHelper.LoadCSV(f))[2]);
-            VCsvHelper.WriteCSV(f, "a", "", "");
-            Assert.Equal(new[] { "a", "", "" }, Rows(VCsvHelper.LoadCSV(f))[3]);
+            VCsvHelper.WriteCSV(f, "", "a", "");
+            Assert.Equal(new[] { "", "a", "" }, Rows(VCsvHelper.LoadCSV(f))[3]);
         }
 
         [Fact]
