@@ -134,6 +134,8 @@ namespace ZALVARO.Tests
                 Assert.Equal(stops + 1, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
 
                 g.Click("mnustart");
+                // the started worker reads the settings until its HTTP service is up; not before that is the file changed
+                Assert.True(Ui.Wait(() => { try { return Plc.Http(8081, "GET /VCApi?Cmd=Other HTTP/1.1") != null; } catch (System.Net.Sockets.SocketException) { return false; } }, 15000));
                 try
                 {
                     // 重新采集 takes an alarm rule that only the new settings file has
