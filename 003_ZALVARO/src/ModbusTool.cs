@@ -83,16 +83,9 @@ namespace ZALVARO
         /// <param name="value">The value to write to the coil (true or false).</param>
         public void WriteSingleCoil(byte slaveAddress, ushort coilAddress, bool value)
         {
-            // Build the write single coil request
-            byte[] requestData = new byte[5];
-            byte[] valueBytes = new byte[2];
-
-            Buffer.BlockCopy(BitConverter.GetBytes(coilAddress), 0, requestData, 0, 2);
-            valueBytes[0] = Convert.ToByte(value);
-            requestData[2] = valueBytes[0];
-            Buffer.BlockCopy(BitConverter.GetBytes((ushort)0), 0, requestData, 3, 2); // Reserved bytes for future use
-
-            byte[] request = BuildRequest(slaveAddress, FunctionCode.WriteSingleCoil, coilAddress, 1, requestData);
+            // Build the write single coil request: the value follows the address, 0xFF00 for on
+            // and 0x0000 for off.
+            byte[] request = BuildRequest(slaveAddress, FunctionCode.WriteSingleCoil, coilAddress, (ushort)(value ? 0xFF00 : 0x0000));
 
             // Send the request
             SendRequest(request);
@@ -143,16 +136,13 @@ namespace ZALVARO
             // Rounds up to whole bytes: 10 coils need 2 bytes, 16 coils need 2, 17 need 3.
             int numberOfBytes = (numberOfPoints % 8 == 0) ? (numberOfPoints / 8) : (numberOfPoints / 8 + 1);
 
-            // Build the write multiple coils request
-            byte[] requestData = new byte[6 + numberOfBytes];
+            // Build the write multiple coils request: BuildRequest puts the address and count
+            // first, then comes the byte count and the packed bits.
+            byte[] requestData = new byte[1 + numberOfBytes];
             byte[] valueBytes = new byte[numberOfBytes];
 
-            // BitConverter writes in the machine's byte order, so the layout of these fields
-            // follows the host.
-            Buffer.BlockCopy(BitConverter.GetBytes(startAddress), 0, requestData, 0, 2);
-            Buffer.BlockCopy(BitConverter.GetBytes(numberOfPoints), 0, requestData, 2, 2);
             // Cast to a byte, so the count only fits up to 255 bytes, which is 2040 coils.
-            requestData[4] = (byte)numberOfBytes;
+            requestData[0] = (byte)numberOfBytes;
 
             for (int i = 0; i < numberOfPoints; i++)
             {
@@ -164,9 +154,8 @@ namespace ZALVARO
                 }
             }
 
-            // The packed bits start right after the five header bytes: address (2), count (2),
-            // byte count (1).
-            Buffer.BlockCopy(valueBytes, 0, requestData, 5, numberOfBytes);
+            // The packed bits start right after the byte count.
+            Buffer.BlockCopy(valueBytes, 0, requestData, 1, numberOfBytes);
 
             byte[] request = BuildRequest(slaveAddress, FunctionCode.WriteMultipleCoils, startAddress, (ushort)numberOfPoints, requestData);
 
@@ -189,7 +178,8 @@ namespace ZALVARO
             byte[] response = SendRequest(request);
 
             // Parse the response to get the value of the holding register
-            ushort value = BitConverter.ToUInt16(response, 3);
+            // Registers come high byte first.
+            ushort value = (ushort)(response[3] << 8 | response[4]);
 
             return value;
         }
@@ -202,12 +192,8 @@ namespace ZALVARO
         /// <param name="value">The value to write to the holding register.</param>
         public void WriteSingleRegister(byte slaveAddress, ushort registerAddress, ushort value)
         {
-            // Build the write single register request
-            byte[] requestData = new byte[4];
-            Buffer.BlockCopy(BitConverter.GetBytes(value), 0, requestData, 0, 2);
-            Buffer.BlockCopy(BitConverter.GetBytes((ushort)0), 0, requestData, 2, 2); // Reserved bytes for future use
-
-            byte[] request = BuildRequest(slaveAddress, FunctionCode.WriteSingleRegister, registerAddress, 1, requestData);
+            // Build the write single register request: the value follows the address.
+            byte[] request = BuildRequest(slaveAddress, FunctionCode.WriteSingleRegister, registerAddress, value);
 
             // Send the request
             SendRequest(request);
@@ -236,8 +222,9 @@ namespace ZALVARO
             for (int i = 0; i < numberOfPoints; i++)
             {
                 // Register i starts at byte 3 + 2i. For example, register 2 reads bytes 7 and 8.
-                // Two bytes per requested register must have arrived, or ToUInt16 throws.
-                values[i] = BitConverter.ToUInt16(response, 3 + i * 2);
+                // Two bytes per requested register must have arrived, high byte first, or the
+                // read throws.
+                values[i] = (ushort)(response[3 + i * 2] << 8 | response[4 + i * 2]);
             }
 
             return values;
@@ -252,19 +239,18 @@ namespace ZALVARO
         public void WriteMultipleRegisters(byte slaveAddress, ushort startAddress, ushort[] values)
         {
             int numberOfPoints = values.Length;
-            // Two bytes per register. The byte count is stored in one byte at offset 4, so more
-            // than 127 registers do not fit.
+            // Two bytes per register. The byte count is stored in one byte after the address and
+            // count, so more than 127 registers do not fit.
             int numberOfBytes = numberOfPoints * 2;
 
             // Build the write multiple registers request
-            byte[] requestData = new byte[5 + numberOfBytes];
-            Buffer.BlockCopy(BitConverter.GetBytes(startAddress), 0, requestData, 0, 2);
-            Buffer.BlockCopy(BitConverter.GetBytes(numberOfPoints), 0, requestData, 2, 2);
-            requestData[4] = (byte)numberOfBytes;
+            byte[] requestData = new byte[1 + numberOfBytes];
+            requestData[0] = (byte)numberOfBytes;
 
             for (int i = 0; i < numberOfPoints; i++)
             {
-                Buffer.BlockCopy(BitConverter.GetBytes(values[i]), 0, requestData, 5 + i * 2, 2);
+                requestData[1 + i * 2] = (byte)(values[i] >> 8);
+                requestData[2 + i * 2] = (byte)values[i];
             }
 
             byte[] request = BuildRequest(slaveAddress, FunctionCode.WriteMultipleRegisters, startAddress, (ushort)numberOfPoints, requestData);
@@ -292,9 +278,11 @@ namespace ZALVARO
 
             request[0] = slaveAddress;
             request[1] = (byte)functionCode;
-            // Written in the host's byte order by BitConverter, as everywhere else in this class.
-            Buffer.BlockCopy(BitConverter.GetBytes(address), 0, request, 2, 2);
-            Buffer.BlockCopy(BitConverter.GetBytes(numberOfPoints), 0, request, 4, 2);
+            // Modbus sends both high byte first.
+            request[2] = (byte)(address >> 8);
+            request[3] = (byte)address;
+            request[4] = (byte)(numberOfPoints >> 8);
+            request[5] = (byte)numberOfPoints;
 
             if (dataSize > 0)
             {
@@ -311,25 +299,45 @@ namespace ZALVARO
         /// <returns>The Modbus response message.</returns>
         private byte[] SendRequest(byte[] request)
         {
-            // One read of up to 1024 bytes. A response longer than that, or one split across
-            // several arrivals, is cut to what the single Read returns.
+            // A response longer than 1024 bytes is cut to that.
             byte[] responseBuffer = new byte[1024];
             int responseSize = 0;
+            int start = 0, need = 3;
 
             switch (connectionType.ToUpper())
             {
                 case "SERIALPORT":
+                    // An RTU frame ends with the CRC of the request, low byte first.
                     serialPort.Write(request, 0, request.Length);
-                    // SerialPort.Read returns as soon as some bytes are available, not when a
-                    // whole frame has arrived.
-                    responseSize = serialPort.Read(responseBuffer, 0, responseBuffer.Length);
+                    serialPort.Write(VSpModbus.CalcCRC(request, 0, request.Length), 0, 2);
+                    // SerialPort.Read returns as soon as some bytes are available, so it reads on
+                    // until the whole frame is here: a read reply is 5 bytes plus its byte count,
+                    // an error reply 5 bytes, a write reply 8. The CRC is left off the response.
+                    while (responseSize < need)
+                    {
+                        responseSize += serialPort.Read(responseBuffer, responseSize, responseBuffer.Length - responseSize);
+                        if (responseSize >= 3)
+                            need = (responseBuffer[1] & 0x80) != 0 ? 5 : responseBuffer[1] <= 4 ? 5 + responseBuffer[2] : 8;
+                    }
+                    responseSize -= 2;
                     break;
                 case "TCP":
                     NetworkStream stream = tcpClient.GetStream();
+                    // The MBAP header goes first: transaction 0, protocol 0, then the length of the
+                    // frame that follows, whose first byte is the unit id.
+                    byte[] header = { 0, 0, 0, 0, (byte)(request.Length >> 8), (byte)request.Length };
+                    stream.Write(header, 0, header.Length);
                     stream.Write(request, 0, request.Length);
-                    // Returns 0 when the peer has closed the connection, which leads to an empty
-                    // response.
-                    responseSize = stream.Read(responseBuffer, 0, responseBuffer.Length);
+                    // The reply's header gives its length; it is read until that much is here and
+                    // left off the response. A read of 0 means the peer has closed the connection.
+                    need = start = 6;
+                    int n;
+                    while (responseSize < need && (n = stream.Read(responseBuffer, responseSize, responseBuffer.Length - responseSize)) > 0)
+                    {
+                        responseSize += n;
+                        if (responseSize >= 6)
+                            need = 6 + (responseBuffer[4] << 8 | responseBuffer[5]);
+                    }
                     break;
                 default:
                     throw new ArgumentException("Invalid connection type specified.");
@@ -337,8 +345,8 @@ namespace ZALVARO
 
             // Trimmed to the bytes actually received. Callers index into it directly, so a short
             // or empty reply throws in the caller.
-            byte[] response = new byte[responseSize];
-            Buffer.BlockCopy(responseBuffer, 0, response, 0, responseSize);
+            byte[] response = new byte[Math.Max(responseSize - start, 0)];
+            Buffer.BlockCopy(responseBuffer, start, response, 0, response.Length);
 
             return response;
         }

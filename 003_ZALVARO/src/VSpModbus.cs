@@ -70,7 +70,7 @@ namespace ZALVARO
             }
             return crc;
         }
-        static byte[] CalcCRC(byte[] arr, int offset, int count)
+        internal static byte[] CalcCRC(byte[] arr, int offset, int count)
         {
             // The Modbus RTU CRC starts at 0xFFFF and is sent low byte first, as the two returned
             // bytes are ordered.
@@ -210,10 +210,10 @@ namespace ZALVARO
             int lv_end = offset + count;
             while (lv_idx + 3 < lv_end) // ignore 01/03 and CRC location
             {
-                if ((buf[lv_idx + 1] == 3 || buf[lv_idx + 1] == 1))
+                if ((buf[lv_idx + 1] == 3 || buf[lv_idx + 1] == 1) && lv_idx + buf[lv_idx + 2] + 5 <= lv_end)
                 {
                     // The third byte of a read reply is the data byte count, so the CRC follows at
-                    // offset count+3.
+                    // offset count+3; a frame that would run past the bytes read is skipped.
                     int crc_loc = buf[lv_idx + 2];
                     byte[] lv_crc = CalcCRC(buf, lv_idx, 3 + buf[lv_idx + 2]);
                     if (lv_crc[0] == buf[lv_idx + crc_loc + 3] && lv_crc[1] == buf[lv_idx + crc_loc + 4])

@@ -134,35 +134,36 @@ namespace ZALVARO.Tests
         }
     
         [Fact]
-        public void ModbusToolSendsItsOwnFramesAndReadsItsOwnReplies()
+        public void ModbusToolWritesAndReadsOverTcpAndSerial()
         {
-            // ModbusTool writes bare frames (no MBAP header, no CRC, addresses little-endian):
-            // a standard Modbus device, like the PLC stand-in, never answers them, so a raw
-            // listener plays the far end here and shows the frames as written.
-            TcpListener l = new TcpListener(System.Net.IPAddress.Loopback, 5503);
-            l.Start();
-            byte[] got = null;
-            Thread far = new Thread(() =>
-            {
-                using (TcpClient c = l.AcceptTcpClient())
-                {
-                    byte[] buf = new byte[64];
-                    int n = c.GetStream().Read(buf, 0, buf.Length);
-                    got = buf.Take(n).ToArray();
-                    c.GetStream().Write(new byte[] { 1, 3, 4, 0x34, 0x12, 0x78, 0x56 }, 0, 7);
-                }
-            });
-            far.Start();
+            Plc.Serve("tcp:127.0.0.1:5503", "rtu:127.0.0.1:5021");
+            string tty = Path.Combine(Path.GetTempPath(), "zalvaro-tool" + Process.GetCurrentProcess().Id);
+            Process socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + tty + " tcp:127.0.0.1:5021") { UseShellExecute = false });
             try
             {
-                ModbusTool t = new ModbusTool("TCP", null, 0, Parity.None, 8, StopBits.One, "127.0.0.1", 5503);
-                Assert.Equal(new ushort[] { 0x1234, 0x5678 }, t.ReadHoldingRegisters(1, 0x0102, 2));
-                Assert.True(far.Join(5000));
-                Assert.Equal(new byte[] { 1, 3, 0x02, 0x01, 2, 0 }, got);
+                Assert.True(Ui.Wait(() => File.Exists(tty)));
+                ModbusTool[] tools = { new ModbusTool("TCP", null, 0, Parity.None, 8, StopBits.One, "127.0.0.1", 5503), new ModbusTool("SerialPort", tty, 9600, Parity.None, 8, StopBits.One, null, 0) };
+                foreach (ModbusTool t in tools)
+                {
+                    t.WriteSingleCoil(1, 0x0102, true);
+                    Assert.True(t.ReadCoilStatus(1, 0x0102));
+                    t.WriteMultipleCoils(1, 0x0200, new[] { true, false, true, false, false, false, false, false, true });
+                    Assert.Equal(new[] { true, false, true, false, false, false, false, false, true }, t.ReadCoilStatuses(1, 0x0200, 9));
+                    t.WriteSingleRegister(1, 0x0102, 0x1234);
+                    Assert.Equal(0x1234, t.ReadHoldingRegister(1, 0x0102));
+                    t.WriteMultipleRegisters(1, 0x0300, new ushort[] { 0x1234, 0xABCD });
+                    Assert.Equal(new ushort[] { 0x1234, 0xABCD }, t.ReadHoldingRegisters(1, 0x0300, 2));
+                }
+                // a standard client finds them at the same addresses
+                VPlcXinje plc = Plc.Connect("127.0.0.1", 5503);
+                Assert.True(plc.ReadCoil("M258"));
+                Assert.Equal(new[] { true, false, true }, plc.ReadMultiCoil("M512", 3));
+                Assert.Equal(0x1234, plc.ReadWord("D258"));
+                Assert.Equal(new short[] { 0x1234, unchecked((short)0xABCD) }, plc.ReadMultiWord("D768", 2));
             }
             finally
             {
-                l.Stop();
+                socat.Kill();
             }
         }
     }
