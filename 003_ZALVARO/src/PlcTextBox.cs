@@ -96,9 +96,11 @@ namespace ZALVARO
             bool isDW = false;
             try
             {
-                String[] items = text.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                // A '-' before a digit is the sign of a MIN or MAX value, not a separator.
+                String[] items = System.Text.RegularExpressions.Regex.Split(text, "-(?![0-9])");
                 foreach (String item in items)
                 {
+                    if (item.Length == 0) continue;
                     string str = item.ToUpper();
                     if (str[0] == 'T' && str.Length == 2)
                     {

@@ -234,6 +234,7 @@ namespace ZALVARO
             VUiItem item = tb.Tag as VUiItem;
             // Read-only boxes are display only and are never written back.
             if (tb.ReadOnly) return;
+            if (m_mbCurr == null) return;
             #region Float类型
             if (item.dt == VDataType.dtFloat)
             {
@@ -288,10 +289,10 @@ namespace ZALVARO
                     tb.Focus();
                     return;
                 }
-                // Scales to the PLC's fixed-point integer. For example 12.34 with nFixedCount 2
-                // gives 1234; any digits past that are cut off by the integer cast, not rounded.
+                // Scales to the PLC's fixed-point integer, rounded to the nearest. For example
+                // 12.34 with nFixedCount 2 gives 1234, and 0.29 gives 29, not 28.999...
                 double mul = Math.Pow(10, (int)item.nFixedCount);
-                value = value * mul;
+                value = Math.Round(value * mul);
                 //放松数据
                 if (item.isDW)
                 {
@@ -370,7 +371,7 @@ namespace ZALVARO
                     return;
                 }
                 double mul = Math.Pow(10, (int)item.nFixedCount);
-                value = value * mul;
+                value = Math.Round(value * mul);
                 //放松数据
                 if (item.isDW)
                 {
@@ -443,9 +444,9 @@ namespace ZALVARO
                     uint uv = VModbus.MakeUInt32(result);
                     if (!ui.isDW)
                     {
-                        // A single word is taken as signed 16-bit, so 0xFFFF shows as -1, even
-                        // though the write path stores it as unsigned; hex shows it unsigned.
-                        value = ui.dt == VDataType.dtHex ? (int)(uv & 0xffff) : (short)(uv & 0xffff);
+                        // A single word is taken as signed 16-bit, so 0xFFFF shows as -1; hex and
+                        // unsigned show it unsigned, as their write paths store it.
+                        value = ui.dt == VDataType.dtHex || ui.dt == VDataType.dtUnsigned ? (int)(uv & 0xffff) : (short)(uv & 0xffff);
                     }
                     else
                     {

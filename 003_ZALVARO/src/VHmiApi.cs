@@ -90,9 +90,16 @@ namespace ZALVARO
         void ThreadMain()
         {
             // Boxes without PlcShowSoon are read once here and never polled again.
-            foreach (var t in m_lstBox)
+            try
             {
-                updateBox(t);
+                foreach (var t in m_lstBox)
+                {
+                    updateBox(t);
+                }
+            }
+            catch (Exception ex)
+            {
+                VLog.AddError(ex.Message);
             }
 
             while (m_bLoop)
@@ -718,8 +725,9 @@ namespace ZALVARO
                     return;
                 }
 
-                // Scales to a fixed-point integer: 12.34 with Decimals 2 gives 1234.
-                d = d * Math.Pow(10, tb.PlcNumberStyle.Decimals);
+                // Scales to a fixed-point integer, rounded to the nearest: 12.34 with Decimals 2
+                // gives 1234, and 0.29 gives 29, not 28.999...
+                d = Math.Round(d * Math.Pow(10, tb.PlcNumberStyle.Decimals));
                 if (!tb.PlcNumberStyle.IsDWord)
                 {
                     // For one word only the low 16 bits are kept, so -1 becomes 65535 and the
@@ -834,9 +842,8 @@ namespace ZALVARO
                 }
 
 
-                // Cast to int before masking, so fractions past the set decimals are cut off, not
-                // rounded.
-                d = (int)(d * Math.Pow(10, tb.PlcNumberStyle.Decimals));
+                // Rounded to the nearest whole count before masking.
+                d = (int)Math.Round(d * Math.Pow(10, tb.PlcNumberStyle.Decimals));
                 if (!tb.PlcNumberStyle.IsDWord)
                 {
                     d = ((int)d) & 0xFFFF;

@@ -24,7 +24,7 @@ namespace ZALVARO.Tests
         {
             Form f = new Form();
             f.Controls.Add(new Button { Name = "btnFocus" });   // the focused box is not refreshed
-            f.Controls.Add(new PlcTextBox { Name = "tbDec", PlcShowSoon = true, Tag = "温度", PlcNumberStyle = { Address = "D100", Decimals = 1, IsDWord = false } });
+            f.Controls.Add(new PlcTextBox { Name = "tbDec", PlcShowSoon = true, Tag = "温度", PlcNumberStyle = { Address = "D100", Decimals = 1, IsDWord = false, MinValue = -50 } });
             f.Controls.Add(new PlcTextBox { Name = "tbFloat", PlcShowSoon = true, Tag = "速度", PlcNumberStyle = { Address = "D110", Decimals = 2, NumberType = VNumberType.Float } });
             f.Controls.Add(new PlcTextBox { Name = "tbHex", PlcShowSoon = true, Tag = "状态", PlcNumberStyle = { Address = "D120", NumberType = VNumberType.Hex, IsDWord = false } });
             f.Controls.Add(new PlcTextBox { Name = "tbChar", PlcShowSoon = true, Tag = "代号", PlcNumberStyle = { Address = "D130", NumberType = VNumberType.Char, IsDWord = false } });
@@ -174,7 +174,7 @@ namespace ZALVARO.Tests
                 Form x = new Form();
                 x.Controls.Add(new Button { Name = "btnFocus" });
                 x.Controls.Add(new TextBox { Name = "tbF", Text = "TF-F2-D300" });
-                x.Controls.Add(new TextBox { Name = "tbI", Text = "UD-TD-F1-B16-D310" });
+                x.Controls.Add(new TextBox { Name = "tbI", Text = "UD-TD-F2-B16-D310" });
                 x.Controls.Add(new TextBox { Name = "tbH", Text = "TH-B16-D320" });
                 x.Controls.Add(new Label { Name = "lblM", Tag = "M30" });
                 x.Controls.Add(new Button { Name = "btnS", Tag = "US-M31" });
@@ -189,9 +189,9 @@ namespace ZALVARO.Tests
             Func<string, Control> c = n => f.Controls[n];
             try
             {
-                Assert.True(Ui.Wait(() => Ui.Run(() => c("tbF").Text == "2.50" && c("tbI").Text == "12.3" && c("tbH").Text == "1A" && c("lblM").BackColor == Color.Green)));
-                Ui.Run(() => { tmr.Stop(); c("tbI").Text = "45.6"; Raise(c("tbI"), "OnLeave", EventArgs.Empty); c("tbH").Text = "1F"; Raise(c("tbH"), "OnLeave", EventArgs.Empty); c("tbF").Text = "-0.5"; Raise(c("tbF"), "OnLeave", EventArgs.Empty); });
-                Assert.Equal(456, plc.ReadWord("D310"));
+                Assert.True(Ui.Wait(() => Ui.Run(() => c("tbF").Text == "2.50" && c("tbI").Text == "1.23" && c("tbH").Text == "1A" && c("lblM").BackColor == Color.Green)));
+                Ui.Run(() => { tmr.Stop(); c("tbI").Text = "0.29"; Raise(c("tbI"), "OnLeave", EventArgs.Empty); c("tbH").Text = "1F"; Raise(c("tbH"), "OnLeave", EventArgs.Empty); c("tbF").Text = "-0.5"; Raise(c("tbF"), "OnLeave", EventArgs.Empty); });
+                Assert.Equal(29, plc.ReadWord("D310"));
                 Assert.Equal(31, plc.ReadWord("D320"));
                 Assert.Equal(-0.5f, plc.ReadFloat("D300"));
                 Ui.Run(() => ((Button)c("btnS")).PerformClick());
@@ -200,6 +200,10 @@ namespace ZALVARO.Tests
                 Assert.True(plc.ReadCoil("M32"));
                 Ui.Run(() => Raise(c("btnP"), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)));
                 Assert.False(plc.ReadCoil("M32"));
+                // with no link set, leaving a box writes nothing
+                VBiliHmi.MB = null;
+                Ui.Run(() => { c("tbI").Text = "1"; Raise(c("tbI"), "OnLeave", EventArgs.Empty); });
+                Assert.Equal(29, plc.ReadWord("D310"));
             }
             finally
             {
