@@ -156,14 +156,15 @@ namespace ZALVARO
         private static object ParseNumber(VStringReader sr, int pos, out int to)
         {
             string s = sr.ReadWord(pos,out to);
-            if (0 < s.IndexOf('.'))
+            // A point, an exponent or a value past the int range makes a double, read with a
+            // decimal point whatever the culture.
+            int e = 0;
+            if (0 <= s.IndexOfAny(new char[] { '.', 'e', 'E' }) || !int.TryParse(s, out e))
             {
                 double d = 0;
-                double.TryParse(s, out d);
+                double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d);
                 return d;
             }
-            int e = 0;
-            int.TryParse(s, out e);
             return e;
         }
 
@@ -278,6 +279,9 @@ namespace ZALVARO
                 }
 
                 to = m_text.IndexOfAny(new char[] { ',', ']', '}', ':' }, pos);
+                // A line comment after the word ends it too; ReadNext skips the comment.
+                int cmt = m_text.IndexOf("//", pos, StringComparison.Ordinal);
+                if (cmt >= 0 && (to < 0 || cmt < to)) to = cmt;
                 string exp = "";
                 if (to < 0)
                 {

@@ -80,11 +80,11 @@ namespace ZALVARO
 			}
 			else if (obj.GetType() == typeof(float))//real number
 			{
-				return obj.ToString();
+				return ((float)obj).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if (obj.GetType() == typeof(double))
 			{
-				return obj.ToString();
+				return ((double)obj).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if (obj.GetType() == typeof(int) || obj.GetType() == typeof(uint) ||
 				obj.GetType() == typeof(Int16) || obj.GetType() == typeof(UInt16) ||
@@ -427,7 +427,7 @@ namespace ZALVARO
 			if (m_obj is double)
 				return (double)m_obj;
 			if (m_obj is string)
-				return (double)Convert.ToDouble(m_obj);
+				return (double)Convert.ToDouble(m_obj, System.Globalization.CultureInfo.InvariantCulture);
 			throw new VJsonDecodeException("type mismatch!");
 		}
 		public string asString()

@@ -82,6 +82,21 @@ namespace ZALVARO.Tests
             Assert.Equal("炉\"1", back["name"].asString());
             Assert.Equal("a", back["list"][1].asString());
             Assert.Equal("{\"x\":[1,\"y\"]}", new VJsonElement().Add("x", new VJsonElement().Add(1).Add("y")).ToString());
+            // numbers: exponent, past the int range, leading point, a comment after the value,
+            // and a decimal point under a culture that writes a comma
+            System.Globalization.CultureInfo was = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                VJsonElement n = VJson.Decode("{ a: 1e3, b: 3000000000, c: .5, d: 7 // 注释\n , s: \"2.5\" }");
+                Assert.Equal(new[] { 1000.0, 3000000000.0, 0.5, 7 }, new[] { "a", "b", "c", "d" }.Select(k => n[k].asDouble()));
+                Assert.Equal(2.5, n["s"].asDouble());
+                Assert.Equal("[1.5,0.25]", new VJsonElement().Add(1.5).Add(0.25f).ToString());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = was;
+            }
         }
 
         [Fact]
