@@ -37,9 +37,9 @@ namespace ZALVARO
                 m_buffer[i] = m_buffer[m_pos + i];
             }
             int readsize = m_st.Read(m_buffer, copysize, m_buffer.Length - copysize);
-            // A zero-length read marks end of stream; later calls return false without touching
-            // the stream again.
-            if (readsize <= 0)
+            // A zero-length read into free room marks end of stream; later calls return false
+            // without touching the stream again.
+            if (readsize <= 0 && copysize < m_buffer.Length)
             {
                 m_end = true;
             }
@@ -88,6 +88,7 @@ namespace ZALVARO
                 return null;
             }
             string ret = Encoding.UTF8.GetString(m_buffer, m_pos, m_size - m_pos);
+            m_pos = m_size;
             return ret;
         }
 

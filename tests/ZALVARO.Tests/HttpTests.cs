@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -117,6 +118,12 @@ namespace ZALVARO.Tests
             Assert.Equal("一行", lr.ReadLine());
             Assert.Equal("two", lr.ReadLine());
             Assert.Equal("xy", Encoding.UTF8.GetString(lr.ReadData(2)));
+            // a line longer than the buffer comes in pieces, and the unterminated tail once
+            string text = new string('a', 5000) + "\r\nb\r\nrest";
+            lr = new VLineReader(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+            List<string> lines = new List<string>();
+            for (string l = lr.ReadLine(); l != null && lines.Count < 10; l = lr.ReadLine()) lines.Add(l);
+            Assert.Equal(new[] { new string('a', 4096), new string('a', 904), "b", "rest" }, lines);
 
             MemoryStream sink = new MemoryStream();
             VLogStream w = new VLogStream(sink);
