@@ -54,8 +54,8 @@ namespace ZALVARO
             string line = m_reader.ReadLine();
             HeaderContent = line + "\r\n";
             // "HTTP/1.1 200 X" shows the layout: 9-character prefix, 3-digit code at index 9,
-            // status text from index 13.
-            if (line.Length < 13)
+            // status text from index 13. A stream already at its end gives no line.
+            if (line == null || line.Length < 13)
             {
                 return false;
             }

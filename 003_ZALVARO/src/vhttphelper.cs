@@ -169,6 +169,7 @@ namespace ZALVARO
                 {
                     theCookieContainer.Add(errResp.Cookies);
                 }
+                if (errResp != null) errResp.Close();
                 m_lastLog.RESPONSE = "[exception]" + e.Message;
             }
             catch (Exception e)
@@ -224,6 +225,7 @@ namespace ZALVARO
                 {
                     theCookieContainer.Add(errResp.Cookies);
                 }
+                if (errResp != null) errResp.Close();
                 m_lastLog.RESPONSE = "[exception]" + e.Message;
             }
             catch (Exception e)
@@ -321,6 +323,7 @@ namespace ZALVARO
                 {
                     theCookieContainer.Add(errResp.Cookies);
                 }
+                if (errResp != null) errResp.Close();
                 m_lastLog.RESPONSE = "[exception]" + e.Message;
             }
             catch (Exception e)
