@@ -183,13 +183,14 @@ namespace ZALVARO {
 				// data bytes to read.
 				nwk_all = new byte[all_len - 2]; //[End Code]: 0 if success
 				redLen = mIO.Read(nwk_all, 0, nwk_all.Length);
-				if (redLen != nwk_all.Length && ack_err == 0) {
+				// A nonzero end code is followed by error information, not data.
+				if (redLen != nwk_all.Length || ack_err != 0) {
 					return null;
 				}
 				return nwk_all;
 			}
 			else
-				return new byte[]{};
+				return ack_err == 0 ? new byte[]{} : null;
 		}
 
 		public const byte RYJ_D = (byte)0xA8;

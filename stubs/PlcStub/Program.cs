@@ -81,6 +81,8 @@ class Memory
         {
             int cmd = req[2] | (req[3] << 8), sub = req[4] | (req[5] << 8);
             List<byte> r = new List<byte> { 0, 0 };
+            // a device code it does not hold is refused, as an unknown command is
+            if (cmd != 0x1402 && Array.IndexOf(new[] { 0x90, 0xA8, 0xAF, 0xB4 }, (int)req[9]) < 0) cmd = 0;
             if (cmd == 0x0401)
             {
                 int addr = req[6] | (req[7] << 8) | (req[8] << 16), code = req[9], n = req[10] | (req[11] << 8);
@@ -110,7 +112,9 @@ class Memory
             }
             else
             {
+                // end code, then the error information: network, PC, module I/O, station, command
                 r[0] = 0x59; r[1] = 0xC0;
+                r.AddRange(new byte[] { 0, 0xFF, 0xFF, 0x03, 0, req[2], req[3], req[4], req[5] });
             }
             return r.ToArray();
         }

@@ -131,6 +131,11 @@ namespace ZALVARO.Tests
             Assert.Equal(new byte[] { 0, 0, 5, 0 }, mc.ReadBits(0, 4));
             mc.WriteBits(new[] { 16 }, 1, 0);
             Assert.Equal(new byte[] { 4, 0 }, mc.ReadBits(16, 2));
+            // a device the PLC refuses: its error answer is no data and no success
+            mc.SetRJY(0x01);
+            Assert.False(mc.WriteMultipleRegisters(100, new byte[] { 1, 0 }));
+            Assert.Null(mc.ReadMultipleRegisters(100, 2));
+            Assert.Equal(new byte[] { 0x34, 0x12 }, mc.SetRJY(VMELSEC.RYJ_D).ReadMultipleRegisters(100, 2));
         }
     
         [Fact]
