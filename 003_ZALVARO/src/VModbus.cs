@@ -55,14 +55,14 @@ namespace ZALVARO
         }
 
         /// <summary>
-        /// For TCP, losing the link starts a reconnect at once. For serial, only the status
-        /// changes.
+        /// For TCP, losing the link starts a reconnect at once, unless Close ended it. For serial,
+        /// only the status changes.
         /// </summary>
         void VModbus_Delink(object sender, EventArgs e)
         {
             mLinkStatus = false;
             VTcpRead lv_tr = mIO as VTcpRead;
-            if (lv_tr != null)
+            if (lv_tr != null && !mClosed)
             {
                 lv_tr.Reconnect();
             }
@@ -93,6 +93,7 @@ namespace ZALVARO
             VTcpRead lv_tr = mIO as VTcpRead;
             if (lv_tr != null)
             {
+                mClosed = true;
                 lv_tr.mClient.Close();
                 if (mLinkStatus)
                 {
@@ -427,6 +428,7 @@ namespace ZALVARO
             return lv_ret.ToString();
         }
         bool mLinkStatus;
+        bool mClosed;
         IDataIO mIO;
         IMakePacket mMP;
     }

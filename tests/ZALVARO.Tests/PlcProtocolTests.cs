@@ -34,6 +34,13 @@ namespace ZALVARO.Tests
             Assert.Equal(single, plc.ReadMultiWord("D52", 2));
             Assert.Equal(new[] { 1.5f, -0.25f }, plc.ReadMultiFloat("D52", 2));
             Assert.Equal(1.5f, plc.ReadFloat("D50"));
+            // Close ends the link and does not connect again
+            object io = Ui.Field<object>(plc.MB, "mIO");
+            TcpClient client = Ui.Field<TcpClient>(io, "mClient");
+            VModbus mb = plc.MB;
+            plc.Close();
+            Assert.Same(client, Ui.Field<TcpClient>(io, "mClient"));
+            Assert.False(mb.LinkStatus);
         }
 
         [Fact]
