@@ -49,6 +49,7 @@ namespace ZALVARO
         private static string mCurrText;
 
         private static Socket mConn;
+        private static int mPagesLeft;
 
         private static bool TryParseRectangle(string text, out RectangleF rc)
         {
@@ -177,6 +178,8 @@ namespace ZALVARO
                             string text1 = text.Replace("&", "\r\n");
                             g.DrawString(text1, drawFont, System.Drawing.Brushes.Black, itm.bound, format);
                         }
+                        drawFont.Dispose();
+                        format.Dispose();
                     }
                     else if (itm.type.Equals("bar-code"))
                     {
@@ -255,6 +258,8 @@ namespace ZALVARO
 
         static private void docPrint_EndPrint(object sender, PrintEventArgs e)
         {
+            // Each page is its own print job; only the last one ends the request.
+            if (--mPagesLeft > 0) return;
             m_isPrinting = false;
             VLog.AddLog("打印完成!");
             if (mConn != null)
@@ -278,6 +283,7 @@ namespace ZALVARO
             mConn = conn;
             m_isPrinting = true;
             VLog.AddLog("print:[" + mCurrText + "]");
+            mPagesLeft = PageCount;
             try
             {
                 // One Print call per configured page count, each rendering the same mCurrText.
@@ -289,6 +295,7 @@ namespace ZALVARO
             catch (Exception ex)
             {
                 VLog.AddLog("PrintText:[" + ex.Message + "]");
+                m_isPrinting = false;
             }
         }
 

@@ -179,7 +179,13 @@ namespace ZALVARO
             symbol.symbology = 20; //Code 128 code
             symbol.scale = scale;
 
-            ZBarcode_Encode_and_Buffer(ref symbol, content, 0, 0);
+            // Content that Code 128 cannot encode, such as none, gives an error and no bitmap.
+            if (ZBarcode_Encode_and_Buffer(ref symbol, content, 0, 0) >= 5)
+            {
+                ZBarcode_Delete(mem);
+                g.FillRectangle(Brushes.Black, bound);
+                return;
+            }
 
             byte[] data = new byte[symbol.bitmap_width * 3];
             Marshal.Copy(symbol.bitmap, data, 0, data.Length);
@@ -226,6 +232,7 @@ namespace ZALVARO
             Marshal.Copy(temp1, 0, ptr, bytes);
             temp.UnlockBits(bmpData);
             g.DrawImage(temp, (int)(bound.Left+(bound.Width - temp.Width) / 2), (int)(bound.Top + (bound.Height - temp.Height) / 2));
+            temp.Dispose();
         }
 
         public static void drawQrcode(RectangleF bound, float scale, int level, string content, Graphics g)
@@ -286,6 +293,7 @@ namespace ZALVARO
             Marshal.Copy(temp1, 0, ptr, bytes);
             temp.UnlockBits(bmpData);
             g.DrawImage(temp, (int)(bound.Left + (bound.Width - temp.Width) / 2), (int)(bound.Top + (bound.Height - temp.Height) / 2));
+            temp.Dispose();
         }
     }
 }

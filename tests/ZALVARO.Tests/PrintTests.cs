@@ -52,6 +52,10 @@ namespace ZALVARO.Tests
             string text = Text(pdf);
             Assert.Contains("烤炉标签", text);
             Assert.Contains("批次 7", text);
+            // a bar code with nothing to encode still lets the rest of the page print
+            before = DateTime.Now.AddSeconds(-1);
+            VPrintHelper.PrintText(Page.Replace("ABC12345", ""));
+            Assert.Contains("批次 7", Text(NewPdf(before)));
         }
 
         [Fact]
