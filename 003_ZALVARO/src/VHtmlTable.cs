@@ -170,7 +170,7 @@ namespace ZALVARO
         {
             StringBuilder tp = new StringBuilder(1024 * 1024);
             tp.AppendLine("<!DOCTYPE html>");
-            tp.AppendLine("<html ang='zh-CN'>");
+            tp.AppendLine("<html lang='zh-CN'>");
             tp.AppendLine("<title>" + title + "</title>");
             tp.AppendLine("<head>");
             tp.AppendLine("<style type='text/css'>");

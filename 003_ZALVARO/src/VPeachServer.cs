@@ -22,6 +22,8 @@ namespace ZALVARO
             public Socket sock;
             public string strRecv;
             public string remoteAddress;
+            // Keeps the bytes of a character that a read splits until the rest arrives.
+            Decoder decoder = Encoding.Default.GetDecoder();
 
             public enum WSAError : int
             {
@@ -59,7 +61,9 @@ namespace ZALVARO
 
                     // Bytes are decoded with the system default code page, so senders must use the
                     // same encoding.
-                    strRecv += Encoding.Default.GetString(buf, 0, iRecvCount);
+                    char[] chars = new char[decoder.GetCharCount(buf, 0, iRecvCount)];
+                    decoder.GetChars(buf, 0, iRecvCount, chars, 0);
+                    strRecv += new string(chars);
                     int f = strRecv.IndexOf("<page>");
                     // With no start tag the buffer is capped near 2 KB, keeping the last 8
                     // characters in case "<page>" is split across reads.
@@ -90,6 +94,7 @@ namespace ZALVARO
                 catch (Exception e)
                 {
                     VLog.AddLog("onRead:" + e.Message);
+                    sock.Close();
                     return false;
                 }
             }
@@ -216,6 +221,10 @@ namespace ZALVARO
                 }
             }
             theSock.Close();
+            foreach (VConnection conn in lstConn)
+            {
+                conn.sock.Close();
+            }
         }
     }
 }

@@ -7,11 +7,11 @@ namespace ZALVARO
 {
     public class VShell
     {
-        [DllImport("Kernel32.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("Kernel32.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern int WinExec(string name, int uCmdShow);
-        [DllImport("Kernel32.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("Kernel32.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern int DeleteFile(string name);
-        [DllImport("Kernel32.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("Kernel32.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern void Sleep(int ms);
 
         public static void syncHideExec(string cmd)

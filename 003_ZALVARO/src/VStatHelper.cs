@@ -347,7 +347,8 @@ namespace ZALVARO
 			foreach (VSNode ch in nd.children.Values)
 			{
 				calcTotal(ch);
-				nd.rows += ch.rows;
+				// A child with children of its own is followed by its subtotal row.
+				nd.rows += ch.rows + (m_bAddTotalRow && ch.children != null ? 1 : 0);
 
 				//calc row
 				int lev = m_arrSumCol.Length;

@@ -233,7 +233,9 @@ namespace ZALVARO
                 {
                     while (m_queueRequest.Count > 0)
                     {
-                        VHttpRequest request = m_queueRequest.Dequeue();
+                        VHttpRequest request;
+                        // The accepting thread enqueues while this one dequeues.
+                        lock (m_queueRequest) request = m_queueRequest.Dequeue();
                         if (null == m_handler)
                         {
                             request.WriteClient("400 NOT FOUND", null, Encoding.UTF8.GetBytes(STR_NO_HANDLER));
@@ -270,7 +272,7 @@ namespace ZALVARO
                 }
                 if (useQueue)
                 {
-                    m_queueRequest.Enqueue(request);
+                    lock (m_queueRequest) m_queueRequest.Enqueue(request);
                     m_evt.Set();
                     return;
                 }

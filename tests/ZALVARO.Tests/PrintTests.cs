@@ -69,7 +69,11 @@ namespace ZALVARO.Tests
                 {
                     c.ReceiveTimeout = 30000;
                     byte[] b = Encoding.Default.GetBytes("noise" + Page);
-                    c.GetStream().Write(b, 0, b.Length);
+                    // sent in two reads that split the first character of the title
+                    int cut = Encoding.Default.GetByteCount("noise" + Page.Substring(0, Page.IndexOf('烤'))) + 1;
+                    c.GetStream().Write(b, 0, cut);
+                    System.Threading.Thread.Sleep(300);
+                    c.GetStream().Write(b, cut, b.Length - cut);
                     byte[] buf = new byte[64];
                     int n = c.GetStream().Read(buf, 0, buf.Length);
                     Assert.Equal("[finish]", Encoding.Default.GetString(buf, 0, n));
