@@ -87,7 +87,8 @@ namespace ZALVARO
         public override object CreateInstance(ITypeDescriptorContext context,
             IDictionary propertyValues)
         {
-            T newItem = default(T);
+            // A new object, boxed once, so the values set below stay in it for a struct too.
+            object newItem = Activator.CreateInstance(typeof(T));
 
             foreach (System.Reflection.PropertyInfo p in typeof(T).GetProperties())
             {

@@ -270,10 +270,11 @@ namespace ZALVARO
 
         public static bool ToCSV(string sourFile, string destFile) {
             if (!File.Exists(sourFile)) return false;
+            FileStream fs = null;
             try
             {
                 StringBuilder bld = new StringBuilder(2 * 1024 * 1024);
-                FileStream fs = new FileStream(sourFile, FileMode.Open, FileAccess.Read, FileShare.None);
+                fs = new FileStream(sourFile, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader reader = new BinaryReader(fs);
                 Int32 count = reader.ReadInt32();
                 fs.Seek(32, SeekOrigin.Begin);
@@ -294,6 +295,7 @@ namespace ZALVARO
                 return true;
             }
             catch (Exception ex) {
+                if (fs != null) fs.Close();
                 return false;
             }
         }
@@ -301,9 +303,10 @@ namespace ZALVARO
         public static List<WDSample> Query(DateTime dt,int offset) {
             string filename = VPath.GetAppPath() + string.Format("\\samples\\{0:d4}-{1:d2}-{2:d2}.bin", dt.Year, dt.Month, dt.Day);
             List<WDSample> lst = new List<WDSample>();
+            FileStream fileStream = null;
             try
             {
-                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 if (fileStream == null) return null;
                 BinaryReader reader = new BinaryReader(fileStream);
                 int count = reader.ReadInt32();
@@ -329,6 +332,7 @@ namespace ZALVARO
             }
             catch (Exception ex)
             {
+                if (fileStream != null) fileStream.Close();
                 return lst;
             }
         }

@@ -13,7 +13,7 @@ namespace ZALVARO
 
         [System.ComponentModel.Bindable(true),
         System.ComponentModel.Localizable(true),
-        System.ComponentModel.DefaultValue(40)
+        System.ComponentModel.DefaultValue(160)
         ]
         public int DBLabelWidth
         {

@@ -52,6 +52,8 @@ namespace ZALVARO
                 s += fn;
                 mPath = s;
 
+                // A new day makes a new timer; the one before it stops.
+                if (mTmrWirte != null) mTmrWirte.Dispose();
                 mTmrWirte = new Timer();
                 mTmrWirte.Enabled = true;
                 mTmrWirte.Interval = 500;

@@ -266,9 +266,10 @@ namespace ZALVARO
 
         private void onSkip()
         {
-            if (Int32.TryParse(tbPageIndex.Text, out m_nPageIndex))
+            int n;
+            if (Int32.TryParse(tbPageIndex.Text, out n))
             {
-                m_nPageIndex--;
+                m_nPageIndex = n - 1;
                 showPage();
             }
         }
