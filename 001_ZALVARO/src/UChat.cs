@@ -71,7 +71,9 @@ namespace ZALVARO
                 {
                     mColor = value;
                     // The pen takes mPenWidth at this moment, so set LineWidth before LineColor
-                    // for a new width to show.
+                    // for a new width to show. The pen and brush before it are released.
+                    if (mPen != null) mPen.Dispose();
+                    if (mBrush != null) mBrush.Dispose();
                     mPen = new Pen(mColor,mPenWidth);
                     mBrush = new SolidBrush(mColor);
                 }
@@ -201,6 +203,7 @@ namespace ZALVARO
             GraphicsPath path = VWin32Api.CreateRoundedRectanglePath(br, 5);
             g.FillPath(mBrushBK, path);
             g.DrawPath(mPenEdge, path);
+            path.Dispose();
             DrawGrid(g, xOff, yOff);
             mCurves.Draw(g, mCvt);
 
@@ -216,8 +219,8 @@ namespace ZALVARO
                 curve.LineWidth = 3;
                 curve.LineColor = Color.DarkRed;
                 curve.Draw(g,mCvt);
-                curve.LineColor = cr;
                 curve.LineWidth = lw;
+                curve.LineColor = cr;
             }
 
         }

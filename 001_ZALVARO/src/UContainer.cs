@@ -130,12 +130,12 @@ namespace ZALVARO
                 }
                 return;
             }
-            // A wheel event is forwarded only when the pointer has moved off the focused element.
-            // If it is still over the same element, the event is dropped.
+            // A wheel event is forwarded to the focused element while the pointer is over it.
+            // Elsewhere the event is dropped.
             if (e == MouseEvent.mouseWheelP || e == MouseEvent.mouseWheelN)
             {
                 IUiElement el = HitTest(x, y);
-                if (el != mFocusElement)
+                if (el == mFocusElement)
                 {
                     if (mFocusElement != null)
                     {

@@ -57,9 +57,8 @@ namespace ZALVARO
                 else if (e.LayoutType == UILayoutType.layoutNL)
                 {
                     mDx = mSpace;
-                    // This adds the container's own Bound.Height, not the height the line break
-                    // was added with.
-                    mDy += mSpace + mMaxH + Bound.Height;
+                    // Adds the height the line break was added with.
+                    mDy += mSpace + mMaxH + e.Bound.Height;
                     mMaxH = 0;
                 }
                 else
@@ -114,6 +113,7 @@ namespace ZALVARO
             }
             else if (ele.LayoutType == UILayoutType.layoutNL)
             {
+                ele.Bound = new Rectangle(0, 0, cx, cy);
                 mDx = mSpace;
                 mDy += mSpace + mMaxH + cy;
                 mMaxH = 0;

@@ -147,18 +147,21 @@ namespace ZALVARO
 
         protected override void DefWndProc(ref System.Windows.Forms.Message m)
         {
-            // The low word of LParam holds x and the high word holds y. The sign of WParam's high
-            // word picks the wheel direction, and a positive value maps to mouseWheelP.
+            // The low word of LParam holds x and the high word holds y, on the screen. The sign of
+            // WParam's high word picks the wheel direction, and a positive value maps to
+            // mouseWheelP. Both are taken from their low 32 bits, which a 64-bit process may
+            // hold as a value past the int range.
             if (m.Msg == 0x20a)//WM_MOUSEWHEEL, 
             {
-                int xPos = m.LParam.ToInt32() & 0xffff;
-                int yPos = m.LParam.ToInt32() >> 16;
-                int fwKeys = m.WParam.ToInt32() >> 16;
+                int xPos = (int)m.LParam.ToInt64() & 0xffff;
+                int yPos = (int)m.LParam.ToInt64() >> 16;
+                int fwKeys = (int)m.WParam.ToInt64() >> 16;
                 bool over = fwKeys > 0;
+                Point pt = PointToClient(new Point(xPos, yPos));
                 if (over)
-                    DoMouseEvent(xPos, yPos, MouseEvent.mouseWheelP);
+                    DoMouseEvent(pt.X, pt.Y, MouseEvent.mouseWheelP);
                 else
-                    DoMouseEvent(xPos, yPos, MouseEvent.mouseWheelN);
+                    DoMouseEvent(pt.X, pt.Y, MouseEvent.mouseWheelN);
 
             }
             // The base handler still runs after the wheel is forwarded.

@@ -209,7 +209,7 @@ namespace ZALVARO
             VJsonElement obj = new VJsonElement();
             obj.Add("EqNo", eqNo).Add("FlowCardNo", cardNo).Add("Opt", "Exit");
             data = obj.ToString();
-            string jret = HttpPost(m_url, data, "{\"Success\":false}", "json;charset:utf-8;");
+            string jret = HttpPost(m_url, data, "{\"Success\":false}", "json;charset=utf-8;");
             if (m_dgv != null)
             {
                 // Once the grid holds more than 2000 rows it is cleared, and the newest entry is

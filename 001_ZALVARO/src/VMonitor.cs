@@ -153,6 +153,8 @@ namespace ZALVARO
             mSetting = setting;
             int nCount = mSetting.GetPartCount();
             mAllMonitorItems = new VMonitorItem[nCount];
+            // Indexed in this order: the module parts, then the test parts.
+            int n = 0;
             foreach (var mod in mSetting.mModules)
             {
                 foreach (var pa in mod.parts)
@@ -160,6 +162,7 @@ namespace ZALVARO
                     pa.mi = new VMonitorItem();
                     pa.mi.name = pa.name;
                     pa.mi.pa = pa;
+                    mAllMonitorItems[n++] = pa.mi;
                 }
             }
             dlgTestWatch.mChat = new UChat();
@@ -168,6 +171,7 @@ namespace ZALVARO
                 pa.mi = new VMonitorItem();
                 pa.mi.name = pa.name;
                 pa.mi.pa = pa;
+                mAllMonitorItems[n++] = pa.mi;
             }
         }
 

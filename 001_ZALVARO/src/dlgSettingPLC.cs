@@ -77,7 +77,7 @@ namespace ZALVARO {
                     crb.TrueValue = "1";
                     crb.FalseValue = "0";
                     // Only an exact "1" counts as checked; any other text shows unchecked.
-                    crb.Value = ov.Equals("1");
+                    crb.Value = ov.Equals("1") ? "1" : "0";
                     gv1.Rows.Add(new String[] { ci.param, ov });
                     // The cell is swapped after Rows.Add, so the row index must track the added
                     // rows. The checkbox stores "1" or "0" so that the writer and the recipe file
@@ -266,30 +266,29 @@ namespace ZALVARO {
                     foreach (ColDef c2 in mSetting.mPartColumnes) {
                         Double dd = Convert.ToDouble(dr[c++]);
                         // The grid shows scaled values; multiplying by unit restores the raw
-                        // integer kept by the controller. With unit 10, "25.3" becomes 253. The
-                        // cast truncates toward zero, and WriteWord takes only the low 16 bits
-                        // through the Int16 cast.
-                        Int32 v2 = (Int32)(dd * c2.unit);
+                        // integer kept by the controller. With unit 10, "25.3" becomes 253. It is
+                        // rounded to the nearest, and WriteWord takes only the low 16 bits through
+                        // the Int16 cast.
+                        Int32 v2 = (Int32)Math.Round(dd * c2.unit);
                         // Each column holds one word per zone, spaced by step. With addrF 100,
                         // step 4 and times 2, the address is 100 + 2*4 = 108, written as HD108.
                         Int32 addr = c2.addrF + part.times * c2.step;                        
                         // A cell is written only when its raw value differs from the cached
-                        // part.values entry, or on the first write. The cache is updated before
-                        // the write, so a failed write still leaves the new value cached.
+                        // part.values entry, or on the first write. The cache is updated after
+                        // the write, so a write that throws leaves the value to be sent again.
                         if (v2 != part.values[c - 1] || b_writeFirst) {
                             VOptLog.AddLog("HD" + addr, mod.mod + "#." + part.name + "." + c2.text, v2.ToString());
-                            part.values[c - 1] = v2;
                             plc.WriteWord("HD" + addr, (Int16)v2);
+                            part.values[c - 1] = v2;
                         }
                     }
                 }
                 // Coil M53 is set on each module's controller after all of that module's words are
                 // written.
                 plc.WriteCoil("M53", true);
-                // This flag is cleared after the first module, so later modules in the same first
-                // write send only changed cells.
-                b_writeFirst = false;
             }
+            // The flag is cleared once every module has had its first write.
+            b_writeFirst = false;
 
         }
         #endregion user_ctrl

@@ -83,6 +83,7 @@ namespace ZALVARO.Tests
             w.Plc1.WriteCoil("M6", true);
             Assert.True(Ui.Wait(() => w.Setting.mModules[0].parts[2].CoilValue == 33 && w.Setting.mTest.parts[3].CurValue == 1004));
             Assert.Equal(100.1f, w.Setting.mTest.parts[0].mi.GetNodes().Last().val);
+            Assert.Same(w.Setting.mTest.parts[0].mi, w.Monitor.GetItem(w.Setting.GetPartCount() - w.Setting.mTest.parts.Count));
             Assert.True(Ui.Wait(() => w.Monitor.AutoReseting && w.Monitor.Reposition));
             Assert.True(Ui.Wait(() => w.Status("lblState") == "复位中"));
             w.Plc1.WriteCoil("M6", false);
@@ -131,6 +132,7 @@ namespace ZALVARO.Tests
             Assert.Equal("35", Ui.Run(() => part.Rows[4].Cells[1].Value));
             Assert.Equal("150,250", Ui.Run(() => other.Rows[1].Cells[1].Value));
             Assert.Equal("-5", Ui.Run(() => diff.Rows[0].Cells[2].Value));
+            w.Plc2.WriteWord("HD121", 0);
 
             // first write sends every cell; then only the changed ones
             Ui.Run(() => { part.Rows[0].Cells[0].Value = "182.5"; other.Rows[0].Cells[1].Value = "95"; ((DataTable)diff.DataSource).Rows[0][1] = "7"; });
@@ -165,6 +167,7 @@ namespace ZALVARO.Tests
             VJsonElement root = VJson.DecodeFile(recipe);
             Assert.Equal("42", root["part"]["mod1.HD121"].asString());
             Assert.Equal("7", root["diff"]["mod0.HD600"].asString());
+            Assert.Equal("1", root["gen"]["HM10"].asString());
             Ui.Run(() => { part.Rows[0].Cells[1].Value = "1"; ((DataTable)diff.DataSource).Rows[0][1] = "0"; other.Rows[1].Cells[1].Value = "1,2"; });
             Func<object> loaded = Ui.Start(() => { Ui.Field<Button>(dlg, "btnLoadSln").PerformClick(); });
             Ui.ChooseFile(recipe);
@@ -175,6 +178,20 @@ namespace ZALVARO.Tests
 
             Ui.Run(() => dlg.Close());
             shown();
+        }
+
+        [Fact]
+        public void LineBreakKeepsItsHeightWhenLaidOutAgain()
+        {
+            ULayoutStream ls = new ULayoutStream();
+            ls.Relayout(0, 0, 200, 1000);
+            ls.AddElement(new BaseElement(), 50, 20);
+            ls.AddNL(30);
+            IUiElement b = ls.AddElement(new BaseElement(), 50, 20);
+            // space 8, row of 20, space 8, break of 30
+            Assert.Equal(66, b.Bound.Y);
+            ls.Relayout(0, 0, 200, 1000);
+            Assert.Equal(66, b.Bound.Y);
         }
 
         [Fact]
