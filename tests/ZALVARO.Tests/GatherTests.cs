@@ -151,6 +151,11 @@ namespace ZALVARO.Tests
                 {
                     File.Delete(appJson);
                 }
+                // Windows ending the session is not cancelled, and stops the worker
+                FormClosingEventArgs end = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                Ui.Run(() => typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(g.Form, new object[] { end }));
+                Assert.False(end.Cancel);
+                Assert.Equal(stops + 3, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
                 g.Click("mnuExit");
                 Assert.False(Ui.Run(() => g.Form.Visible || Ui.Field<NotifyIcon>(g.Form, "trayIcon").Visible));
                 Assert.Equal(stops + 3, GatherWindow.Count("停止服务: sytarix.garletor.gather"));

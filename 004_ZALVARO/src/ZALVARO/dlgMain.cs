@@ -33,14 +33,19 @@ namespace ZALVARO
         }
 
         /// <summary>
-        /// Closing only hides to tray; the process ends only after mnuExit sets m_bExitApp.
+        /// The user closing only hides to tray; the process ends after mnuExit sets m_bExitApp,
+        /// or when Windows ends the session, which stops the worker as mnuExit does.
         /// </summary>
         private void dlgMain_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (m_bExitApp == false)
+            if (m_bExitApp == false && e.CloseReason == CloseReason.UserClosing)
             {
                 e.Cancel = true;
                 this.WindowState = FormWindowState.Minimized;
+            }
+            else if (m_bExitApp == false)
+            {
+                m_gahter.Stop();
             }
   
         }
