@@ -37,6 +37,7 @@ namespace ZALVARO
 
             // Reached even after display errors, which are swallowed.
             VUiUpdater.UninitUpdater();
+            f.Dispose();
         }
     }
 }
