@@ -31,6 +31,8 @@ namespace ZALVARO.Tests
         public static string Log()
         {
             string dir = Path.Combine(VPath.GetAppPath(), "log");
+            // nothing logged yet on a new checkout
+            if (!Directory.Exists(dir)) return "";
             // shared read: the log writer must never meet a sharing violation
             return string.Concat(Directory.GetFiles(dir, "*.log").Select(f =>
                 new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd()));
