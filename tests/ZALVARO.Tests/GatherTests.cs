@@ -143,7 +143,7 @@ namespace ZALVARO.Tests
                     // 重新采集 takes an alarm rule that only the new settings file has
                     File.WriteAllText(appJson, File.ReadAllText(Path.Combine(VPath.GetAppPath(), "default.json"))
                         .Replace("\"M102\", \"content\": \"急停\"", "\"M103\", \"content\": \"新规则\""));
-                    g.Click("munrestart");
+                    g.Click("mnurestart");
                     Assert.Equal(stops + 2, GatherWindow.Count("停止服务: sytarix.garletor.gather"));
                     g.Plc1.WriteCoil("M103", true);
                     Assert.True(Ui.Wait(() => GatherWindow.Count("[ALARM]1#,M103:新规则") > alarms, 15000));

@@ -174,9 +174,8 @@ namespace ZALVARO
                 }
                 jelm.Add("Data", jdata);
             }
-           
-            String sr = jelm.ToString();
-            return sr;
+
+            return jelm.ToString();
         }
 
         int modIndex;
@@ -221,13 +220,9 @@ namespace ZALVARO
         {
             try
             {
-
-                    DoHeartHit();
-
-                    DoGather();
-
+                DoHeartHit();
+                DoGather();
                 DoGatherAlarm();
-
             }
             catch (Exception e)
             {

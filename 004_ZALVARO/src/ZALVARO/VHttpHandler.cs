@@ -7,19 +7,18 @@ namespace ZALVARO
     /// </summary>
     public class VHttpHandler : IHttpRequest
     {
-        VGather m_ms;
+        VGather m_gather;
 
-        public VHttpHandler(VGather ms)
+        public VHttpHandler(VGather gather)
         {
-            this.m_ms = ms;
+            this.m_gather = gather;
         }
 
         public string Handle(VHttpRequest req)
         {
             // Only Cmd=Alarm returns the alarm list; any other command gets a bare status object.
             if ("Alarm".Equals(req.readQueryField("Cmd"))){
-                string sr = m_ms.GetAlarm();
-                return sr;
+                return m_gather.GetAlarm();
             }
             else
             {

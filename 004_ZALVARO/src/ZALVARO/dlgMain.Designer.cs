@@ -21,7 +21,7 @@ namespace ZALVARO
             this.mnuShow = new System.Windows.Forms.ToolStripMenuItem();
             this.mnustart = new System.Windows.Forms.ToolStripMenuItem();
             this.mnustop = new System.Windows.Forms.ToolStripMenuItem();
-            this.munrestart = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnurestart = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuExit = new System.Windows.Forms.ToolStripMenuItem();
             this.trayIcon = new System.Windows.Forms.NotifyIcon(this.components);
             this.tblog = new System.Windows.Forms.TextBox();
@@ -36,7 +36,7 @@ namespace ZALVARO
             this.mnuShow,
             this.mnustart,
             this.mnustop,
-            this.munrestart,
+            this.mnurestart,
             this.mnuExit});
             this.cmsMenu.Name = "cmsMenu";
             this.cmsMenu.Size = new System.Drawing.Size(125, 114);
@@ -62,12 +62,12 @@ namespace ZALVARO
             this.mnustop.Text = "停止";
             this.mnustop.Click += new System.EventHandler(this.mnustop_Click);
             // 
-            // munrestart
+            // mnurestart
             // 
-            this.munrestart.Name = "munrestart";
-            this.munrestart.Size = new System.Drawing.Size(124, 22);
-            this.munrestart.Text = "重新采集";
-            this.munrestart.Click += new System.EventHandler(this.munrestart_Click);
+            this.mnurestart.Name = "mnurestart";
+            this.mnurestart.Size = new System.Drawing.Size(124, 22);
+            this.mnurestart.Text = "重新采集";
+            this.mnurestart.Click += new System.EventHandler(this.mnurestart_Click);
             // 
             // mnuExit
             // 
@@ -133,6 +133,6 @@ namespace ZALVARO
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.ToolStripMenuItem mnustart;
         private System.Windows.Forms.ToolStripMenuItem mnustop;
-        private System.Windows.Forms.ToolStripMenuItem munrestart;
+        private System.Windows.Forms.ToolStripMenuItem mnurestart;
     }
 }

@@ -8,7 +8,7 @@ namespace ZALVARO
         /// <summary>
         /// One gatherer per window; its worker thread must be stopped before the form closes.
         /// </summary>
-        VGather m_gahter = new VGather();
+        VGather m_gather = new VGather();
 
         public dlgMain()
         {
@@ -20,7 +20,7 @@ namespace ZALVARO
         {
             trayIcon.ContextMenuStrip = cmsMenu;
             VLog.UpdateTextBox(this.tblog);
-            m_gahter.Start();
+            m_gather.Start();
         }
 
         private void dlgMain_Resize(object sender, EventArgs e)
@@ -45,7 +45,7 @@ namespace ZALVARO
             }
             else if (m_bExitApp == false)
             {
-                m_gahter.Stop();
+                m_gather.Stop();
             }
   
         }
@@ -66,14 +66,14 @@ namespace ZALVARO
         private void mnuExit_Click(object sender, EventArgs e)
         {
             // Stop blocks until the worker thread ends.
-            m_gahter.Stop();
+            m_gather.Stop();
             m_bExitApp = true;
             trayIcon.Visible = false;
 
             this.Close();
         }
 
-        private void munshowlog_Click(object sender, EventArgs e)
+        private void mnushowlog_Click(object sender, EventArgs e)
         {
             VLog.UpdateTextBox(this.tblog);
         }
@@ -87,23 +87,23 @@ namespace ZALVARO
 
         private void mnustart_Click(object sender, EventArgs e)
         {
-            m_gahter.Start();
+            m_gather.Start();
         }
 
         private void mnustop_Click(object sender, EventArgs e)
         {
-            m_gahter.Stop();
+            m_gather.Stop();
         }
 
         /// <summary>
         /// Stop then Start rebuilds the worker thread, which rereads the configuration in
         /// ThreadProc.
         /// </summary>
-        private void munrestart_Click(object sender, EventArgs e)
+        private void mnurestart_Click(object sender, EventArgs e)
         {
-            m_gahter.Stop();
+            m_gather.Stop();
             VLog.AddLog("重新加载配置成功");
-            m_gahter.Start();
+            m_gather.Start();
         }
     }
 }
