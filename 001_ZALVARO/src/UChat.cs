@@ -151,7 +151,7 @@ namespace ZALVARO
         /// Curve colours are picked by index modulo this length, so the 13th curve reuses the first
         /// colour.
         /// </summary>
-        private Color[] mColores = {Color.PaleVioletRed, Color.SkyBlue,Color.Yellow
+        private Color[] mColors = {Color.PaleVioletRed, Color.SkyBlue,Color.Yellow
                                         , Color.Green,Color.Purple,Color.Orange
                                         ,Color.Pink,Color.White,Color.Black,Color.Brown,Color.AliceBlue,Color.Cyan};
 
@@ -295,9 +295,9 @@ namespace ZALVARO
                 // Legend entries sit in a row 125 px apart, above the plot area.
                 int x0 = xOff + 100;
                 int y0 = yOff + 30;
-                foreach(VCurve ver in mCurves.m_curves)
+                foreach(VCurve curve in mCurves.m_curves)
                 {
-                    ver.DrawLegend(g, x0, y0);
+                    curve.DrawLegend(g, x0, y0);
                     x0 += 125;
                 }
             }
@@ -318,7 +318,7 @@ namespace ZALVARO
                 for (int i = 0; i < items.Length; i++)
                 {
                     VCurve cur = new VCurve();
-                    cur.LineColor = mColores[i % mColores.Length];
+                    cur.LineColor = mColors[i % mColors.Length];
                     cur.Name = items[i].name;
                     mCurves.m_curves.Add(cur);
                 }
@@ -327,7 +327,7 @@ namespace ZALVARO
             for (int i = 0; i < items.Length; i++)
             {
                 var c = mCurves.m_curves[i];
-                c.LineColor = mColores[i % mColores.Length];
+                c.LineColor = mColors[i % mColors.Length];
                 c.Name = items[i].name;
 
                 mCurves.m_curves[i].Update(items[i].GetNodes());
@@ -340,7 +340,7 @@ namespace ZALVARO
         public void SetCurve(VMNode[] nodes,string text)
         {
             VCurve cur = new VCurve();
-            cur.LineColor = mColores[0];
+            cur.LineColor = mColors[0];
             cur.Name = text;
             mCurves.m_curves.Clear();
             mCurves.m_curves.Add(cur);

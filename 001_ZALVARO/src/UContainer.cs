@@ -105,7 +105,7 @@ namespace ZALVARO
                 }
                 return;
             }
-            if (e == MouseEvent.mouseMove || e == MouseEvent.mouseDown || e == MouseEvent.mouseClick || e == MouseEvent.mosueDblClick)
+            if (e == MouseEvent.mouseMove || e == MouseEvent.mouseDown || e == MouseEvent.mouseClick || e == MouseEvent.mouseDblClick)
             {
                 IUiElement el = HitTest(x, y);
                 // Enter and leave events fire only when the element under the pointer changes.

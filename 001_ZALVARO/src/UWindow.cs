@@ -35,9 +35,7 @@ namespace ZALVARO
         /// </summary>
         public void Invalidate(IUiElement ele)
         {
-            Rectangle r;
-            var br = ele.Bound;
-            r = new Rectangle(br.X, ele.Bound.Y, ele.Bound.Width, ele.Bound.Height);
+            Rectangle r = ele.Bound;
             while (ele.Parent != null)
             {
                 ele = ele.Parent;
@@ -116,7 +114,7 @@ namespace ZALVARO
         private void UWindow_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
-                DoMouseEvent(e.X, e.Y, MouseEvent.mosueDblClick);
+                DoMouseEvent(e.X, e.Y, MouseEvent.mouseDblClick);
         }
 
 
@@ -128,8 +126,7 @@ namespace ZALVARO
 
         private void UWindow_Paint(object sender, PaintEventArgs e)
         {
-            if (this != null)
-                DrawView(e.Graphics);
+            DrawView(e.Graphics);
         }
 
         /// <summary>
@@ -151,7 +148,7 @@ namespace ZALVARO
             // WParam's high word picks the wheel direction, and a positive value maps to
             // mouseWheelP. Both are taken from their low 32 bits, which a 64-bit process may
             // hold as a value past the int range.
-            if (m.Msg == 0x20a)//WM_MOUSEWHEEL, 
+            if (m.Msg == VWin32Api.WM_MOUSEWHEEL)
             {
                 int xPos = (int)m.LParam.ToInt64() & 0xffff;
                 int yPos = (int)m.LParam.ToInt64() >> 16;

@@ -79,7 +79,7 @@ namespace ZALVARO
         mouseUp,
         mouseMove,
         mouseClick,
-        mosueDblClick,
+        mouseDblClick,
         mouseWheelN,
         mouseWheelP
     }

@@ -169,14 +169,13 @@ namespace ZALVARO
                 // it early. For example words 65,66,0 give "AB".
                 short[] aCode = m_plc.ReadMultiWord("D6100", 20);
                 StringBuilder vsb = new StringBuilder(20);
-                foreach (short aa in aCode)
+                foreach (short w in aCode)
                 {
-                    if (aa == 0)
+                    if (w == 0)
                         break;
-                    vsb.Append((char)aa);
+                    vsb.Append((char)w);
                 }
-                string vCode = vsb.ToString();
-                vCode = vCode.Trim();
+                string vCode = vsb.ToString().Trim();
                 // http exit
                 string jret = Mes_ExitSDL(vCode);
                 VJsonElement vObj = VJson.Decode(jret);
@@ -202,14 +201,9 @@ namespace ZALVARO
         /// <returns></returns>
         private string Mes_ExitSDL(string code)
         {
-            string eqNo = m_eqNo;
-            string cardNo = code;
-            //
-            string data = "";
             VJsonElement obj = new VJsonElement();
-            obj.Add("EqNo", eqNo).Add("FlowCardNo", cardNo).Add("Opt", "Exit");
-            data = obj.ToString();
-            string jret = HttpPost(m_url, data, "{\"Success\":false}", "json;charset=utf-8;");
+            obj.Add("EqNo", m_eqNo).Add("FlowCardNo", code).Add("Opt", "Exit");
+            string jret = HttpPost(m_url, obj.ToString(), "{\"Success\":false}", "json;charset=utf-8;");
             if (m_dgv != null)
             {
                 // Once the grid holds more than 2000 rows it is cleared, and the newest entry is

@@ -34,7 +34,7 @@ namespace ZALVARO
         /// <summary>
         /// 自动复位
         /// </summary>
-        private bool mAutoReseting;
+        private bool mAutoResetting;
 
         /// <summary>
         /// 复位中
@@ -127,7 +127,7 @@ namespace ZALVARO
         /// </summary>
         public uint Stamp { get { uint ret; lock (this) { ret = mStamp; } return ret; } }
         public uint StampAlarm { get { uint ret; lock (this) { ret = mStampAlarm; } return ret; } }
-        public bool AutoReseting { get { bool ret; lock (this) { ret = mAutoReseting; } return ret; } }
+        public bool AutoResetting { get { bool ret; lock (this) { ret = mAutoResetting; } return ret; } }
         public bool Reposition { get { bool ret; lock (this) { ret = mReposition; } return ret; } }
 
         /// <summary>
@@ -270,14 +270,14 @@ namespace ZALVARO
                         timer.Reset();
                         DateTime dt = DateTime.Now;
                         // 1. 回温
-                        int len;
+                        int addr;
                         foreach (var mod in mSetting.mModules)
                         {
                             // Each module's block begins at the base plus the first part's offset
                             // and is read in one call, so the parts must be contiguous in part
                             // order.
-                            len = mAddrF + mod.parts[0].times;
-                            vals = PLC[mod.mod].ReadMultiWord("D" + len, mod.parts.Count);
+                            addr = mAddrF + mod.parts[0].times;
+                            vals = PLC[mod.mod].ReadMultiWord("D" + addr, mod.parts.Count);
                             int i = 0;
                             foreach (var pa in mod.parts)
                             {
@@ -296,8 +296,8 @@ namespace ZALVARO
                         {
                             foreach (var mod in mSetting.mModules)
                             {
-                                len = mAddrFRS + mod.parts[0].times;
-                                vals = PLC[mod.mod].ReadMultiWord("D" + len, mod.parts.Count);
+                                addr = mAddrFRS + mod.parts[0].times;
+                                vals = PLC[mod.mod].ReadMultiWord("D" + addr, mod.parts.Count);
                                 int i = 0;
                                 foreach (var pa in mod.parts)
                                 {
@@ -336,7 +336,7 @@ namespace ZALVARO
                         }
                         lock (this)
                         {
-                            mAutoReseting = nAutoReset < PLC.Length;
+                            mAutoResetting = nAutoReset < PLC.Length;
                         }
                         // 复位中
                         mReposition = PLC[0].ReadCoil("M6");

@@ -20,11 +20,11 @@ namespace ZALVARO
         /// <summary>
         /// 温区设置的列
         /// </summary>
-        public List<ColDef> mPartColumnes = new List<ColDef>();
+        public List<ColDef> mPartColumns = new List<ColDef>();
         /// <summary>
         /// 通用设置, 写到每台 PLC
         /// </summary>
-        public List<ConfItem> mGenrals = new List<ConfItem>();
+        public List<ConfItem> mGenerals = new List<ConfItem>();
         /// <summary>
         /// 分模块设置: 参数名 -> 每个模块一项
         /// </summary>
@@ -62,20 +62,20 @@ namespace ZALVARO
                 cd.addrF = cols[i]["addrF"].asInt32();
                 cd.step = cols[i]["step"].asInt32();
                 cd.width = cols[i]["width"].asInt32();
-                mPartColumnes.Add(cd);
+                mPartColumns.Add(cd);
             }
             foreach (VModule mod in mModules)
             {
                 foreach (WQPart pa in mod.parts)
                 {
-                    pa.values = new int[mPartColumnes.Count];
+                    pa.values = new int[mPartColumns.Count];
                 }
             }
 
             VJsonElement gens = sdl["General"];
             for (int i = 0; i < gens.Length; i++)
             {
-                mGenrals.Add(new ConfItem(gens[i], 0));
+                mGenerals.Add(new ConfItem(gens[i], 0));
             }
             VJsonElement diffs = sdl["Diff"];
             for (int i = 0; i < diffs.Length; i++)
@@ -115,7 +115,7 @@ namespace ZALVARO
             }
             try
             {
-                foreach (ConfItem ci in mGenrals)
+                foreach (ConfItem ci in mGenerals)
                 {
                     ci.ReadPLC(plcs[0]);
                 }
@@ -130,9 +130,9 @@ namespace ZALVARO
                 {
                     foreach (WQPart pa in mod.parts)
                     {
-                        for (int c = 0; c < mPartColumnes.Count; c++)
+                        for (int c = 0; c < mPartColumns.Count; c++)
                         {
-                            ColDef cd = mPartColumnes[c];
+                            ColDef cd = mPartColumns[c];
                             pa.values[c] = plcs[mod.mod].ReadWord("HD" + (cd.addrF + pa.times * cd.step));
                         }
                     }

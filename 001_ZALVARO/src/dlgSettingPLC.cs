@@ -21,19 +21,17 @@ namespace ZALVARO {
         }
         private void loadDiff() {
             //分批设置
-            Int32 diffTs = 0;
             DataTable dt2 = new DataTable();
             dt2.Columns.Add("参数名");
             for (Int32 i = 0; i < MB.Length; i++) {
-                diffTs++;
-                dt2.Columns.Add(diffTs + "#模块");
+                dt2.Columns.Add((i + 1) + "#模块");
             }
             foreach (List<ConfItem> list in mSetting.mDiffs.Values) {
                 DataRow dr2 = dt2.NewRow();
                 dr2[0] = list[0].param;
-                Int32 chls = 1;
+                Int32 col = 1;
                 foreach (ConfItem item in list)
-                    dr2[chls++] = item.valuesToString();
+                    dr2[col++] = item.valuesToString();
                 dt2.Rows.Add(dr2);
             }
 
@@ -67,7 +65,7 @@ namespace ZALVARO {
             gv1.Columns.Add("0", "参数名");
             gv1.Columns.Add("1", "值");
             Int32 row = 0;
-            foreach (ConfItem ci in mSetting.mGenrals) {
+            foreach (ConfItem ci in mSetting.mGenerals) {
                 if (ci.addr.StartsWith("HD")) {
                     gv1.Rows.Add(new String[] { ci.param, ci.valuesToString() });
                 }
@@ -102,15 +100,15 @@ namespace ZALVARO {
         private void loadGV() {
             Int32 i, j;
             DataTable dt = new DataTable();
-            Int32 cc = mSetting.mPartColumnes.Count;
+            Int32 cc = mSetting.mPartColumns.Count;
             for (i = 0; i < cc; i++)
-                dt.Columns.Add(mSetting.mPartColumnes[i].text);
+                dt.Columns.Add(mSetting.mPartColumns[i].text);
 
             foreach (VModule mc in mSetting.mModules) {
                 foreach (WQPart wp in mc.parts) {
                     DataRow dr = dt.NewRow();
                     for (i = 0; i < cc; i++) {
-                        ColDef cd = mSetting.mPartColumnes[i];
+                        ColDef cd = mSetting.mPartColumns[i];
                         if (cd.unit == 1) {
                             dr[i] = wp.values[i].ToString();
                         }
@@ -143,9 +141,9 @@ namespace ZALVARO {
             dgvPart.AllowUserToAddRows = false;
             for (i = 0; i < dgvPart.Columns.Count; i++) {
                 dgvPart.Columns[i].SortMode = DataGridViewColumnSortMode.NotSortable;
-                // Grid columns come from the DataTable in mPartColumnes order, so index i matches
+                // Grid columns come from the DataTable in mPartColumns order, so index i matches
                 // the column definition.
-                dgvPart.Columns[i].Width = mSetting.mPartColumnes[i].width;
+                dgvPart.Columns[i].Width = mSetting.mPartColumns[i].width;
             }
             dgvPart.CellValidating += dgvSetting_CellValidating;
             Type dgvType = dgvPart.GetType();
@@ -226,8 +224,8 @@ namespace ZALVARO {
             String txt;
 
             Int32 row = 0;
-            foreach (ConfItem ci in mSetting.mGenrals) {
-                // Rows of dgvOther line up one-to-one with mGenrals because loadGen adds rows in
+            foreach (ConfItem ci in mSetting.mGenerals) {
+                // Rows of dgvOther line up one-to-one with mGenerals because loadGen adds rows in
                 // that same order. Items whose addr starts with neither HD nor HM still advance
                 // row without adding one, so that alignment breaks.
                 txt = dgvOther.Rows[row++].Cells[1].Value.ToString();
@@ -236,17 +234,17 @@ namespace ZALVARO {
                 if (ci.parseValues(txt) || b_writeFirst) {
                     // General items go to every controller in MB; a log entry is added per
                     // controller, so one change logs once per controller.
-                    foreach (VPlcXinje tmp in MB) {
+                    foreach (VPlcXinje plc in MB) {
                         VOptLog.AddLog(ci.addr, ci.param, ci.values[0].ToString());
-                        ci.WritePLC(tmp);
+                        ci.WritePLC(plc);
                     }
                 }
             }
 
-            Int32 thg = 0;
+            Int32 diffRow = 0;
             foreach (List<ConfItem> list in mSetting.mDiffs.Values) {
                 DataTable dt2 = dgvDiff.DataSource as DataTable;
-                DataRow dr2 = dt2.Rows[thg++];
+                DataRow dr2 = dt2.Rows[diffRow++];
                 foreach (ConfItem ci in list) {
                     // Column 0 holds the parameter name, so module index mod reads from column mod
                     // + 1. Only changed values are written, and only to that module's controller.
@@ -263,23 +261,23 @@ namespace ZALVARO {
                 foreach (WQPart part in mod.parts) {
                     DataRow dr = dt.Rows[i++];
                     Int32 c = 0;
-                    foreach (ColDef c2 in mSetting.mPartColumnes) {
+                    foreach (ColDef cd in mSetting.mPartColumns) {
                         Double dd = Convert.ToDouble(dr[c++]);
                         // The grid shows scaled values; multiplying by unit restores the raw
                         // integer kept by the controller. With unit 10, "25.3" becomes 253. It is
                         // rounded to the nearest, and WriteWord takes only the low 16 bits through
                         // the Int16 cast.
-                        Int32 v2 = (Int32)Math.Round(dd * c2.unit);
+                        Int32 raw = (Int32)Math.Round(dd * cd.unit);
                         // Each column holds one word per zone, spaced by step. With addrF 100,
                         // step 4 and times 2, the address is 100 + 2*4 = 108, written as HD108.
-                        Int32 addr = c2.addrF + part.times * c2.step;                        
+                        Int32 addr = cd.addrF + part.times * cd.step;                        
                         // A cell is written only when its raw value differs from the cached
                         // part.values entry, or on the first write. The cache is updated after
                         // the write, so a write that throws leaves the value to be sent again.
-                        if (v2 != part.values[c - 1] || b_writeFirst) {
-                            VOptLog.AddLog("HD" + addr, mod.mod + "#." + part.name + "." + c2.text, v2.ToString());
-                            plc.WriteWord("HD" + addr, (Int16)v2);
-                            part.values[c - 1] = v2;
+                        if (raw != part.values[c - 1] || b_writeFirst) {
+                            VOptLog.AddLog("HD" + addr, mod.mod + "#." + part.name + "." + cd.text, raw.ToString());
+                            plc.WriteWord("HD" + addr, (Int16)raw);
+                            part.values[c - 1] = raw;
                         }
                     }
                 }
@@ -357,17 +355,17 @@ namespace ZALVARO {
             try {
                 VJsonElement gen = new VJsonElement();
                 Int32 row = 0;
-                foreach (ConfItem ci in mSetting.mGenrals) {
+                foreach (ConfItem ci in mSetting.mGenerals) {
                     String txt = dgvOther.Rows[row++].Cells[1].Value.ToString();
                     gen.Add(ci.addr, txt);
                 }
 
                 VJsonElement diff = new VJsonElement();
                 //分模块
-                Int32 thg = 0;
+                Int32 diffRow = 0;
                 foreach (List<ConfItem> list in mSetting.mDiffs.Values) {
                     DataTable dt2 = dgvDiff.DataSource as DataTable;
-                    DataRow dr2 = dt2.Rows[thg++];
+                    DataRow dr2 = dt2.Rows[diffRow++];
                     foreach (ConfItem ci in list) {
                         // Keys combine the module index and address, so the same address on
                         // different modules stays distinct in the file.
@@ -380,18 +378,18 @@ namespace ZALVARO {
                 Int32 i = 0;
                 DataTable dt = dgvPart.DataSource as DataTable;
                 foreach (VModule mod in mSetting.mModules) {
-                    foreach (WQPart tmt in mod.parts) {
+                    foreach (WQPart wp in mod.parts) {
                         DataRow dr = dt.Rows[i++];
-                        Int32 cc = mSetting.mPartColumnes.Count;
+                        Int32 cc = mSetting.mPartColumns.Count;
 
                         for (int c = 0; c < cc; c++) {
-                            ColDef cd=mSetting.mPartColumnes[c];
-                            Int32 ad = cd.addrF + tmt.times * cd.step;
+                            ColDef cd=mSetting.mPartColumns[c];
+                            Int32 addr = cd.addrF + wp.times * cd.step;
                             String txt = dr[c].ToString();
                             // Part keys use the computed HD address for each module. Load rebuilds
                             // the same key from the current column definitions, so both must
                             // match.
-                            String key = "mod" + mod.mod + ".HD" + ad;                            
+                            String key = "mod" + mod.mod + ".HD" + addr;                            
                             part.Add(key, txt);
                         }
                     }
@@ -402,8 +400,7 @@ namespace ZALVARO {
                 root.Add("diff", diff);
                 root.Add("part", part);
 
-                String str = root.asString();
-                System.IO.File.WriteAllText(fileName, str);
+                System.IO.File.WriteAllText(fileName, root.asString());
                 MessageBox.Show("保存烘烤方案成功!", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex) {
@@ -423,13 +420,11 @@ namespace ZALVARO {
             // The auth timer is reset as soon as a file is chosen, before any parsing.
             VRole.ResetAuthTime();
             try {
-                String str = openFileDialog.FileName;
-                String ss = System.IO.File.ReadAllText(str);
-                VJsonElement root = VJson.Decode(ss);
+                VJsonElement root = VJson.Decode(System.IO.File.ReadAllText(openFileDialog.FileName));
                 
                 VJsonElement gen = root["gen"];
                 Int32 row = 0;
-                foreach (ConfItem ci in mSetting.mGenrals) {
+                foreach (ConfItem ci in mSetting.mGenerals) {
                     // A missing key in the file stops the load at that point. Cells filled before
                     // the failure keep their new values.
                     dgvOther.Rows[row++].Cells[1].Value = gen[ci.addr].asString();
@@ -437,10 +432,10 @@ namespace ZALVARO {
 
                 VJsonElement diff = root["diff"];
                 //分模块
-                Int32 thg = 0;
+                Int32 diffRow = 0;
                 foreach (List<ConfItem> list in mSetting.mDiffs.Values) {
                     DataTable dt2 = dgvDiff.DataSource as DataTable;
-                    DataRow dr2 = dt2.Rows[thg++];
+                    DataRow dr2 = dt2.Rows[diffRow++];
                     foreach (ConfItem ci in list) {
                         String key2 = "mod" + ci.mod + "." + ci.addr;
                         dr2[ci.mod + 1] = diff[key2].asString();
@@ -452,14 +447,14 @@ namespace ZALVARO {
                 Int32 i = 0;
                 DataTable dt = dgvPart.DataSource as DataTable;
                 foreach (VModule mod in mSetting.mModules) {
-                    foreach (WQPart tmt in mod.parts) {
+                    foreach (WQPart wp in mod.parts) {
                         DataRow dr = dt.Rows[i++];
-                        Int32 cc = mSetting.mPartColumnes.Count;
+                        Int32 cc = mSetting.mPartColumns.Count;
 
                         for (int c = 0; c < cc; c++) {
-                            ColDef cd = mSetting.mPartColumnes[c];
-                            Int32 ad = cd.addrF + tmt.times * cd.step;
-                            String key = "mod" + mod.mod + ".HD" + ad;
+                            ColDef cd = mSetting.mPartColumns[c];
+                            Int32 addr = cd.addrF + wp.times * cd.step;
+                            String key = "mod" + mod.mod + ".HD" + addr;
                             String txt = part[key].asString();
                             dr[c] = txt;
                         }

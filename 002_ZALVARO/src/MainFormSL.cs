@@ -100,7 +100,7 @@ namespace SDL2.Dependency.Common
         {
             lblPlc.Text = VMonitor.GetPlcStatus();
             lblUser.Text = "用户: " + dlgLogin.m_user;
-            lblState.Text = mMonitor.Reposition ? "复位中" : (mMonitor.AutoReseting ? "自动复位" : "");
+            lblState.Text = mMonitor.Reposition ? "复位中" : (mMonitor.AutoResetting ? "自动复位" : "");
             if (mMonitor.StampAlarm != mStampAlarm)
             {
                 mStampAlarm = mMonitor.StampAlarm;

@@ -84,11 +84,11 @@ namespace ZALVARO.Tests
             Assert.True(Ui.Wait(() => w.Setting.mModules[0].parts[2].CoilValue == 33 && w.Setting.mTest.parts[3].CurValue == 1004));
             Assert.Equal(100.1f, w.Setting.mTest.parts[0].mi.GetNodes().Last().val);
             Assert.Same(w.Setting.mTest.parts[0].mi, w.Monitor.GetItem(w.Setting.GetPartCount() - w.Setting.mTest.parts.Count));
-            Assert.True(Ui.Wait(() => w.Monitor.AutoReseting && w.Monitor.Reposition));
+            Assert.True(Ui.Wait(() => w.Monitor.AutoResetting && w.Monitor.Reposition));
             Assert.True(Ui.Wait(() => w.Status("lblState") == "复位中"));
             w.Plc1.WriteCoil("M6", false);
             w.Plc2.WriteCoil("M204", false);
-            Assert.True(Ui.Wait(() => !w.Monitor.AutoReseting && !w.Monitor.Reposition));
+            Assert.True(Ui.Wait(() => !w.Monitor.AutoResetting && !w.Monitor.Reposition));
 
             VPlcXinje[] plcs = VMonitor.PLC;
             try
