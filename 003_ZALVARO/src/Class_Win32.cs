@@ -115,7 +115,7 @@ namespace ZALVARO
     public class VUiUpdater
     {
         // record who is the ui thread & current ui handle;
-        static Stack<IntPtr> m_queueWnd = new Stack<IntPtr>();
+        static Stack<IntPtr> m_stackWnd = new Stack<IntPtr>();
         static IntPtr m_hWnd = IntPtr.Zero;
 
         class MessageFilter : IMessageFilter
@@ -148,7 +148,7 @@ namespace ZALVARO
         /// </summary>
         /// <param name="hWnd"></param>
         public static void InitUpdater(IntPtr hWnd) {
-            m_queueWnd.Push(m_hWnd);
+            m_stackWnd.Push(m_hWnd);
             Application.AddMessageFilter(new MessageFilter());
             m_hWnd = hWnd;
         }
@@ -156,7 +156,7 @@ namespace ZALVARO
         /// 在应用结束的地方需要调用一次
         /// </summary>
         public static void UninitUpdater() {
-            m_hWnd = m_queueWnd.Pop();
+            m_hWnd = m_stackWnd.Pop();
         }
         /// <summary>
         /// 线程安全操作窗口
@@ -252,7 +252,7 @@ namespace ZALVARO
                     mFileStream.SetLength(1024 * 1024);
                     mWriter = new BinaryWriter(mFileStream);
                     mWriter.Seek(0, SeekOrigin.Begin);
-                    mWriter.Write((int)count);
+                    mWriter.Write(count);
                     mWriter.Write((Int64)dt.Date.ToFileTimeUtc());
                     mWriter.Write(new byte[20]);
                     mWriter.Flush();
@@ -260,7 +260,7 @@ namespace ZALVARO
             }
             Int32 sec = (int)dt.TimeOfDay.TotalSeconds;
             if (sec == 0) return;
-            mWriter.Write((Int32)sec);
+            mWriter.Write(sec);
             for (int i = 0; i < count; i++)
             {
                 mWriter.Write(arr[i]);

@@ -6,7 +6,7 @@ namespace ZALVARO
 {
     /// <summary>
     /// Modbus communication tool class that encapsulates read and write register and coil operations.
-    /// enable both serialport and tcp cs can use this moudle.
+    /// enable both serialport and tcp cs can use this module.
     /// </summary>
     public class ModbusTool
     {
@@ -22,7 +22,7 @@ namespace ZALVARO
 
         /// <summary>
         /// Constructor for establishing a connection with the Modbus device.
-        /// enable both serialport and tcp cs can use this moudle.
+        /// enable both serialport and tcp cs can use this module.
         /// </summary>
         /// <param name="connectionType">The connection type, either "SERIALPORT" or "TCP".</param>
         /// <param name="portName">For serial port communication, the port name (e.g., "COM1").</param>

@@ -64,23 +64,23 @@ namespace ZALVARO
         /// mRules being sorted by address, which both loaders ensure, so each block's rules form
         /// one run starting at iMRuleIndex.
         /// </summary>
-        private List<RuleItem> GetAlaramList( VPlcXinje mb)
+        private List<RuleItem> GetAlarmList( VPlcXinje mb)
         {
             List<RuleItem> lst = new List<RuleItem>(mRules.Count);
             int iMRuleIndex = 0;
             //循环的地址
-            int s_Address = mMinAddr;
+            int nAddress = mMinAddr;
             //每次最多读取2000个线圈
             int nLength = 2000;
             // If no rules are loaded, min is int.MaxValue and max is int.MinValue, so the loop
             // never runs and the list is empty.
-            while (s_Address <= mMaxAddr)
+            while (nAddress <= mMaxAddr)
             {
                 // The last block is shortened to end at mMaxAddr. For example min 100 and max 150
                 // gives one read of 51 coils.
-                if (s_Address + 2000 > mMaxAddr)
+                if (nAddress + 2000 > mMaxAddr)
                 {
-                    nLength = mMaxAddr - s_Address + 1;
+                    nLength = mMaxAddr - nAddress + 1;
                 }
                 else
                 {
@@ -93,9 +93,9 @@ namespace ZALVARO
                 {
                     // For example a block starting at 7990 with length 2000 is cut to 10 so that
                     // it ends at 7999.
-                    if (s_Address <= end && s_Address + nLength > end)
+                    if (nAddress <= end && nAddress + nLength > end)
                     {
-                        nLength = end - s_Address + 1;
+                        nLength = end - nAddress + 1;
                         break;
                     }
                 }
@@ -104,7 +104,7 @@ namespace ZALVARO
                 for ( i = iMRuleIndex; i < mRules.Count; i++)
                 {
                     //当该绑定地址超过了下次读取界限则无需再继续读取了
-                    if (mRules[i].addr >= s_Address + nLength)
+                    if (mRules[i].addr >= nAddress + nLength)
                     {
                         break;
                     }
@@ -113,7 +113,7 @@ namespace ZALVARO
                 if (i != iMRuleIndex)
                     {
                     //当有绑定时提取
-                    bool[] rcv = mb.ReadMultiCoil("M" + s_Address.ToString(), nLength);
+                    bool[] rcv = mb.ReadMultiCoil("M" + nAddress.ToString(), nLength);
                     // A failed read only means no alarms are reported for this block; the rules
                     // are still passed over.
                     if (rcv != null)
@@ -124,7 +124,7 @@ namespace ZALVARO
                             //提取绑定报警数组
                             RuleItem item = mRules[iMRuleIndex];
                             //计算开始读取区块的偏移量，获取rcv数组中对应录入值
-                            int nIndex = item.addr - s_Address;
+                            int nIndex = item.addr - nAddress;
                             //如果报警出现则提取
                             if (rcv[nIndex])
                             {
@@ -135,7 +135,7 @@ namespace ZALVARO
                     //读取完成了，进行偏移向后循环，如到下个演示规则的第一个
                     iMRuleIndex = i;
                 }
-                s_Address = s_Address + nLength;
+                nAddress = nAddress + nLength;
             }
             m_bAlarm = lst.Count > 0;
             return lst;
@@ -155,7 +155,7 @@ namespace ZALVARO
             {
                 return false;
             }
-            List<RuleItem> ls = GetAlaramList(mb);
+            List<RuleItem> ls = GetAlarmList(mb);
             mAlarmes = ls;
             // The comparison is by reference order, so it only matches when the same rule objects
             // are active in the same order. A first call always redraws because the last list is
@@ -187,7 +187,7 @@ namespace ZALVARO
         /// </summary>
         public bool Update(VPlcXinje mb, IUpdateAlarm ua)
         {
-            List<RuleItem> ls = GetAlaramList(mb);
+            List<RuleItem> ls = GetAlarmList(mb);
             mAlarmes = ls;
             if (CompareList(mLastAlm, ls) == true)
             {
@@ -214,7 +214,7 @@ namespace ZALVARO
         //有报警立即强制更新
         public void FetchAlarm(VPlcXinje mb, IUpdateAlarm ua)
         {
-            List<RuleItem> ls = GetAlaramList(mb);
+            List<RuleItem> ls = GetAlarmList(mb);
             mAlarmes = ls;
             foreach (RuleItem i in ls)
             {
@@ -286,7 +286,7 @@ namespace ZALVARO
             {
                 return x.addr.CompareTo(y.addr);
             };
-            // Sorting by address is required by GetAlaramList's single forward walk.
+            // Sorting by address is required by GetAlarmList's single forward walk.
             rules.Sort(c);
         }
 

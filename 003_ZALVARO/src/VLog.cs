@@ -13,7 +13,7 @@ namespace ZALVARO
         private static StringBuilder mSBShow = new StringBuilder(64*1024);
         private static StringBuilder mSBLog = new StringBuilder(64*1024);
         private static StringBuilder mSBContent = new StringBuilder(8*1024*1024);
-        private static Timer mTmrWirte = null;
+        private static Timer mTmrWrite = null;
         private static TextBox mTb = null;
 
         private static string mFilter = null;
@@ -53,12 +53,12 @@ namespace ZALVARO
                 mPath = s;
 
                 // A new day makes a new timer; the one before it stops.
-                if (mTmrWirte != null) mTmrWirte.Dispose();
-                mTmrWirte = new Timer();
-                mTmrWirte.Enabled = true;
-                mTmrWirte.Interval = 500;
-                mTmrWirte.Tick += new EventHandler(mTmrWirte_Tick);
-                mTmrWirte.Start();
+                if (mTmrWrite != null) mTmrWrite.Dispose();
+                mTmrWrite = new Timer();
+                mTmrWrite.Enabled = true;
+                mTmrWrite.Interval = 500;
+                mTmrWrite.Tick += new EventHandler(mTmrWrite_Tick);
+                mTmrWrite.Start();
             }
             text = string.Format("[{0:F}]: ", DateTime.Now) + text;
 
@@ -151,7 +151,7 @@ namespace ZALVARO
             }
         }
 
-        private static void mTmrWirte_Tick(object sender, EventArgs e)
+        private static void mTmrWrite_Tick(object sender, EventArgs e)
         {
             lock (mSBLog)
             {

@@ -54,7 +54,7 @@ namespace ZALVARO
         /// One byte step of the Modbus CRC-16, using the reflected polynomial 0xA001. The masks
         /// keep the value within 16 bits.
         /// </summary>
-        static UInt32 mb_rccByte(UInt32 crc, byte by)
+        static UInt32 mb_crcByte(UInt32 crc, byte by)
         {
             crc ^= by;
             for (byte i = 0; i < 8; i++)
@@ -77,7 +77,7 @@ namespace ZALVARO
             UInt32 crc = 0xffff;
             for (int i = 0; i < count; i++)
             {
-                crc = mb_rccByte(crc, arr[offset + i]);
+                crc = mb_crcByte(crc, arr[offset + i]);
             }
             return new byte[] { (byte)crc, (byte)(crc >> 8) };
         }

@@ -300,7 +300,7 @@ namespace ZALVARO
 		/// </summary>
 		private void procRow(string[] row)
 		{
-			int lev = (int)m_arrCol.Length;
+			int lev = m_arrCol.Length;
 			VSNode nd = m_root;
 			int i = 0;
 			for (i = 0; i < lev; i++)

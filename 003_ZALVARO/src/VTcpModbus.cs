@@ -4,32 +4,32 @@ using System;
 namespace ZALVARO
 {
     /// <summary>
-    /// Modbus TCP frames. An MBAP header replaces the station byte and the CRC, and mSed is the
+    /// Modbus TCP frames. An MBAP header replaces the station byte and the CRC, and mSeq is the
     /// transaction identifier.
     /// </summary>
     class VTcpModbus : IMakePacket
     {
-        int mSed = 1;
+        int mSeq = 1;
         /// <summary>
         /// The transaction identifier is 16 bits, so it wraps from 65535 to 0.
         /// </summary>
-        void AddSed()
+        void AddSeq()
         {
-            if (mSed == UInt16.MaxValue)
+            if (mSeq == UInt16.MaxValue)
             {
-                mSed = 0;
+                mSeq = 0;
             }
             else
             {
-                mSed++;
+                mSeq++;
             } 
         }
         public byte[] MakeReqReadMultiRegister(int addr, int len)
         {
             int lv_content = (len+1)/2;
             VBytesBuilder lv_pack = new VBytesBuilder(12);
-            byte[] lv_ret = lv_pack.push(mSed >> 8)   // 事务标识符,高位
-                .push(mSed)        // 事务标识符,低位
+            byte[] lv_ret = lv_pack.push(mSeq >> 8)   // 事务标识符,高位
+                .push(mSeq)        // 事务标识符,低位
                 .push(new byte[] { 0,0,0,6})
                 .push(new byte[] { 1,3})
                 .push(addr >> 8)   // 地址高位
@@ -43,8 +43,8 @@ namespace ZALVARO
         {
             int lv_content = (content.Length+1)/2;
             VBytesBuilder lv_pack = new VBytesBuilder(9 + lv_content * 2);
-            byte[] lv_ret = lv_pack.push(mSed >> 8)   // 事务标识符,高位
-                .push(mSed)        // 事务标识符,低位
+            byte[] lv_ret = lv_pack.push(mSeq >> 8)   // 事务标识符,高位
+                .push(mSeq)        // 事务标识符,低位
                 .push(new byte[] { 0, 0, 0, (byte)(7 + lv_content * 2) })
                 .push(new byte[] { 1, 0x10 })
                 .push(addr >> 8)   // 地址高位
@@ -59,8 +59,8 @@ namespace ZALVARO
         public byte[] MakeReqReadMultiCoils(int addr, int len)
         {
             VBytesBuilder lv_pack = new VBytesBuilder(12);
-            byte[] lv_ret = lv_pack.push(mSed >> 8)   // 事务标识符,高位
-                .push(mSed)        // 事务标识符,低位
+            byte[] lv_ret = lv_pack.push(mSeq >> 8)   // 事务标识符,高位
+                .push(mSeq)        // 事务标识符,低位
                 .push(new byte[] { 0, 0, 0, 6 })
                 .push(new byte[] { 1, 1 })        // 站地址, PLC 从站 ID = 1
                 .push(addr >> 8)   // 地址高位
@@ -73,8 +73,8 @@ namespace ZALVARO
         public byte[] MakeReqReadMultiCoilsReadOnly(int addr, int len)
         {
             VBytesBuilder lv_pack = new VBytesBuilder(12);
-            byte[] lv_ret = lv_pack.push(mSed >> 8)   // 事务标识符,高位
-                .push(mSed)        // 事务标识符,低位
+            byte[] lv_ret = lv_pack.push(mSeq >> 8)   // 事务标识符,高位
+                .push(mSeq)        // 事务标识符,低位
                 .push(new byte[] { 0, 0, 0, 6 })
                 .push(new byte[] { 1, 2 })        // 站地址, PLC 从站 ID = 1
                 .push(addr >> 8)   // 地址高位
@@ -87,8 +87,8 @@ namespace ZALVARO
         public byte[] MakeReqWriteCoil(int addr, bool value)
         {
             VBytesBuilder lv_pack = new VBytesBuilder(12);
-            byte[] lv_ret = lv_pack.push(mSed >> 8)   // 事务标识符,高位
-                .push(mSed)        // 事务标识符,低位
+            byte[] lv_ret = lv_pack.push(mSeq >> 8)   // 事务标识符,高位
+                .push(mSeq)        // 事务标识符,低位
                 .push(new byte[] { 0, 0, 0, 6 })
                 .push(new byte[] { 1, 5 })        // 站地址, PLC 从站 ID = 1
                 .push(addr >> 8)   // 地址高位
@@ -103,7 +103,7 @@ namespace ZALVARO
         {
             // The identifier advances once for each reply checked, so the next request carries a
             // new id. Replies are not matched against it.
-            AddSed();
+            AddSeq();
             if (count <= 6)
             {
                 return false;
@@ -114,7 +114,7 @@ namespace ZALVARO
         }
         public byte[] GetReadResult(byte[] buf, int offset, int count)
         {
-            AddSed();
+            AddSeq();
             if (count <= 6)
             {
                 return null;

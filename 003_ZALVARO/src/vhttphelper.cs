@@ -362,22 +362,22 @@ namespace ZALVARO
             // The last four chars give the extension. "x.jpeg" yields "jpeg" with no dot, so that
             // branch has no dot either.
             string fext = filename.Substring(filename.Length - 4).ToLower();
-            string minetype = "image/*";
+            string mimeType = "image/*";
             if (fext.Equals(".jpg"))
             {
-                minetype = "image/jpg";
+                mimeType = "image/jpg";
             }
             else if (fext.Equals("jpeg"))
             {
-                minetype = "image/jpeg";
+                mimeType = "image/jpeg";
             }
             else if (fext.Equals(".gif"))
             {
-                minetype = "image/gif";
+                mimeType = "image/gif";
             }
             else if (fext.Equals(".png"))
             {
-                minetype = "image/png";
+                mimeType = "image/png";
             }
 
             // Any failure, from reading the file to reading the reply, returns "".
@@ -394,7 +394,7 @@ namespace ZALVARO
                 sb.Append("--" + boundry + "\r\nContent-Disposition: form-data; name=\"max_file_size\"\r\n\r\n1048576\r\n");
                 sb.Append("--" + boundry + "\r\nContent-Disposition: form-data; name=\"folder\"\r\n\r\n" + folder + "\r\n");
                 sb.Append("--" + boundry + "\r\nContent-Disposition: form-data; name=\"fn\"\r\n\r\n" + title + "\r\n");
-                sb.Append("--" + boundry + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + sname + "\"\r\nContent-Type: " + minetype + "\r\n\r\n");
+                sb.Append("--" + boundry + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + sname + "\"\r\nContent-Type: " + mimeType + "\r\n\r\n");
 
                 byte[] header = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
                 byte[] footer = System.Text.Encoding.UTF8.GetBytes("\r\n--" + boundry + "--\r\n");
