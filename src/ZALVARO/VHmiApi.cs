@@ -761,7 +761,7 @@ namespace ZALVARO
                 // value 0 to 65535.
                 if (!tb.PlcNumberStyle.IsDWord)
                 {
-                    i = ((int)i) & 0xFFFF;
+                    i = i & 0xFFFF;
                 }
 
                 if (i < tb.PlcNumberStyle.MinValue || i > tb.PlcNumberStyle.MaxValue)
@@ -775,7 +775,7 @@ namespace ZALVARO
 
                 if (tb.PlcNumberStyle.IsDWord)
                 {
-                    m_mbCurr.WriteDWord("D" + tb.PlcNumberStyle.GetPlcAddress(), (int)i);
+                    m_mbCurr.WriteDWord("D" + tb.PlcNumberStyle.GetPlcAddress(), i);
                 }
                 else
                 {
@@ -799,7 +799,7 @@ namespace ZALVARO
 
                 if (!tb.PlcNumberStyle.IsDWord)
                 {
-                    c = ((int)c) & 0xFFFF;
+                    c = c & 0xFFFF;
                 }
 
                 if (c < tb.PlcNumberStyle.MinValue || c > tb.PlcNumberStyle.MaxValue)
@@ -886,7 +886,7 @@ namespace ZALVARO
                     }
                     else
                     {
-                        int val = (int)m_mbCurr.ReadWord("D" + lbl.GetAddressWatch());
+                        int val = m_mbCurr.ReadWord("D" + lbl.GetAddressWatch());
                         lbl.UpdateStyle((short)val);
                     }
 
@@ -921,7 +921,7 @@ namespace ZALVARO
                     }
                     else
                     {
-                        int val = (int)m_mbCurr.ReadWord("D" + btn.GetAddressWatch());
+                        int val = m_mbCurr.ReadWord("D" + btn.GetAddressWatch());
                         btn.UpdateStyle((short)val);
                     }
 
@@ -956,7 +956,7 @@ namespace ZALVARO
                     continue;
                 }
 
-                v = (int)m_mbCurr.ReadWord(cb.PlcAddress);
+                v = m_mbCurr.ReadWord(cb.PlcAddress);
                 VUiUpdater.AsyncAction(cb, new object[] { v }, (ctrl, args) =>
                 {
                     PlcComboBox cb1 = ctrl as PlcComboBox;
@@ -993,7 +993,7 @@ namespace ZALVARO
             {
                 // Two words are always read; for a one-word field the low word is taken as a
                 // signed short, or unsigned for the unsigned and hex types, as they are written.
-                int i = (int)m_mbCurr.ReadDWord("D" + tb.PlcNumberStyle.GetPlcAddress());
+                int i = m_mbCurr.ReadDWord("D" + tb.PlcNumberStyle.GetPlcAddress());
 
                 if (!tb.PlcNumberStyle.IsDWord)
                 {
