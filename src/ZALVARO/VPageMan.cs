@@ -221,9 +221,9 @@ namespace ZALVARO
             }
             
             int nPreIndex = m_nPageSize * m_nPageIndex;
-            int nQurey = m_nRecordCount - nPreIndex > m_nPageSize ? m_nPageSize : m_nRecordCount - nPreIndex;
+            int nQuery = m_nRecordCount - nPreIndex > m_nPageSize ? m_nPageSize : m_nRecordCount - nPreIndex;
 
-            string strSql = "SELECT " + FieldStatement + FromStatement + WhereStatement + OrderByStatement + " LIMIT " + nPreIndex + ", " + nQurey;
+            string strSql = "SELECT " + FieldStatement + FromStatement + WhereStatement + OrderByStatement + " LIMIT " + nPreIndex + ", " + nQuery;
             
             VJsonRecordSet rs = VDBApi.QueryJson(strSql);
 
