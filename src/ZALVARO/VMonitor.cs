@@ -204,7 +204,7 @@ namespace ZALVARO
         }
 
         /// <summary>
-        /// 是否Alarm
+        /// 是否读取测温点
         /// </summary>
         private bool m_bCSWQ = true;
         private bool m_bHasAlarm;
