@@ -47,7 +47,7 @@ namespace ZALVARO
 
             for (int i = 0; i < nMod; i++)
             {
-                // 取得每个模块的厂商座数
+                // 取得每个模块的温区数
                 m_arrFN[i] = garletor["Modules"][i]["Parts"].Length;
                 string ip = garletor["Modules"][i]["IP"].asString();
                 m_mb[i] = new VPlcXinje(ip, 502);
